@@ -1,0 +1,32 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Gallelio.InspectR.Services.Biometrics
+{
+    public enum BiometricsType
+    {
+        /// <summary>
+        /// Unknown is negative so it stays distinct from None, which means no biometrics.
+        /// </summary>
+        Unknown = -1,
+        None = 0,
+        FaceRecognition = 1,
+        Fingerprint = 2
+    }
+    
+    public interface IBiometricsService
+    {
+        Task<BiometricsType> GetBiometricsTypeAsync();
+        Task<bool> AreBiometricsAvailableAsync();
+        Task<bool> AreBiometricsEnrolledAsync();
+        Task UnenrollAsync();
+        Task<bool> TryEnrollAsync(string uiTitle, string uiInstructions, 
+            CancellationToken cancellationToken = default);
+        /// <summary>
+        /// Returns the error text beside the success flag instead of throwing, so callers can show
+        /// the reason.
+        /// </summary>
+        Task<(bool success, string error)> TryAuthenticateAsync(string uiTitle, string uiInstructions, 
+            CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,627 @@
+using Humanizer;
+
+using Gallelio.InspectR.Exceptions;
+using Gallelio.InspectR.Extensions;
+using Gallelio.InspectR.Options;
+using Gallelio.InspectR.Services;
+using Gallelio.InspectR.Services.Abstract;
+using Gallelio.InspectR.Services.Api;
+using Gallelio.InspectR.Services.Biometrics;
+using Gallelio.InspectR.UI.Dialogs;
+using Gallelio.InspectR.Utility;
+using Gallelio.InspectR.Utility.UI.Dialogs;
+using Gallelio.InspectR.ViewModels;
+
+using Microsoft.Extensions.Options;
+
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
+
+using Keyboard = Xamarin.Forms.Keyboard;
+
+namespace Gallelio.InspectR.UI.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LoginPage : ContentPage, IApplicationEventHandler
+    {
+        /// <summary>
+        /// The value is in seconds, converted with Humanizer's Seconds(), and is used for both the
+        /// health check and the token check.
+        /// </summary>
+        private const int LoginCheckTimeout = 5;
+
+        private bool appComingToForeground;
+        private bool isInOnAppearing;
+        private CancellationTokenSource biometricAuthCancellationSource;
+
+        public LoginPage()
+        {
+            Model = new LoginViewModel();
+            BindingContext = Model;
+
+            InitializeComponent();
+
+            Username.Completed += (_, _) => Password.Focus();
+            KeyboardService.KeyboardShown += OnKeyboardShownHidden;
+            KeyboardService.KeyboardHidden += OnKeyboardShownHidden;
+        }
+
+        public string AppVersionString => $"InspectR v{GeneralOptions.AppVersion}";
+
+        public string EnvironmentString => string.Empty;
+
+        public LoginViewModel Model { get; }
+
+        private AppPreferencesService AppPreferences => IoC.Dependency.For<AppPreferencesService>();
+        private AuthApi AuthApi => IoC.Dependency.For<AuthApi>();
+        private AuthStorage AuthStorage => IoC.Dependency.For<AuthStorage>();
+        private GeneralApi GeneralApi => IoC.Dependency.For<GeneralApi>();
+        private GeneralOptions GeneralOptions => IoC.Dependency.For<IOptions<GeneralOptions>>().Value;
+        private IGeolocationService Geolocation => IoC.Dependency.For<IGeolocationService>();
+        private HelpAndSupportService HelpAndSupportService => IoC.Dependency.For<HelpAndSupportService>();
+        private IToastService Toasts => IoC.Dependency.For<IToastService>();
+        private IBiometricsService Biometrics => IoC.Dependency.For<IBiometricsService>();
+        private IKeyboardService KeyboardService => IoC.Dependency.For<IKeyboardService>();
+        private PermissionsService Permissions => IoC.Dependency.For<PermissionsService>();
+        private IPlatformService PlatformService => IoC.Dependency.For<IPlatformService>();
+
+
+        #region Interface implementations
+
+        public void OnAppStart()
+        {
+            appComingToForeground = true;
+        }
+
+        public void OnAppResume()
+        {
+            // On iOS, foregrounding is signalled through iOS_WillEnterForeground instead, so
+            // resume does not set the flag there.
+            if (Device.RuntimePlatform != Device.iOS)
+            {
+                appComingToForeground = true;
+            }
+        }
+
+        public void OnAppSleep()
+        {
+            // Any pending biometric prompt is cancelled when the app sleeps, which surfaces as
+            // TaskCanceledException in PerformBiometricAuthIfAvailableAsync.
+            this.biometricAuthCancellationSource?.Cancel();
+            this.biometricAuthCancellationSource = null;
+        }
+
+        public void iOS_WillEnterForeground()
+        {
+            appComingToForeground = true;
+        }
+
+        #endregion
+
+        #region Event overrides
+
+        protected override void OnAppearing()
+        {
+            AsyncHelper.SafeAsyncVoid(async () =>
+            {
+                // OnAppearing can fire again while the previous run is still awaiting; this guard
+                // keeps the checks and prompts below from running twice at once.
+                if (isInOnAppearing)
+                    return;
+                isInOnAppearing = true;
+
+                //use SafeArea padding on iOS to avoid issues on iPhone X/Xs/Xr
+                MainStack.Padding = this.On<iOS>().SafeAreaInsets();
+
+                //Pop all pages other than this one from nav stack if we're coming back from sign out on iOS
+                foreach (Page page in this.Navigation.NavigationStack)
+                {
+                    // Every page except this one is disposed and removed, so after sign-out the
+                    // login page ends up as the only entry on the stack.
+                    if (!ReferenceEquals(page, this))
+                    {
+                        (page as IDisposable)?.Dispose();
+                        this.Navigation.RemovePage(page);
+                    }
+                }
+
+                try
+                {
+                    //Find out if the biometric buttons and such should be shown
+                    await UpdateBiometricStatus();
+
+                    // The full startup sequence (prefill, permissions, server health, auto-login,
+                    // biometrics) runs only when the app has just started or come to the
+                    // foreground. Returning to this page by navigation only refreshes the
+                    // biometric status.
+                    if (appComingToForeground)
+                    {
+                        // The flag is cleared before any await, so a second OnAppearing for the
+                        // same foreground event does not repeat the sequence. If a check fails
+                        // partway, the sequence waits for the next foreground event.
+                        appComingToForeground = false;
+
+                        //This is currently used to pre-fill the username / email after signing out
+                        if (!string.IsNullOrWhiteSpace(AuthStorage.LastSignedInUsername))
+                            Model.Username = AuthStorage.LastSignedInUsername;
+
+                        //Permissions ONLY need to be checked when the app comes into the foreground, not when we nav back to this page
+                        if (!await CheckPermissionsAsync())
+                        {
+                            Log.Activity(nameof(LoginPage), "Permissions check failed upon login page appearing");
+                            return;
+                        }
+                        else
+                            Log.Activity(nameof(LoginPage), "Permissions check done after login page appearing");
+
+                        //The server status check
+                        if (!await CheckServerStatusAsync())
+                            return;
+
+                        // A true result means navigation to the main page has already happened, so
+                        // the page must not be made available or prompt for biometrics.
+                        if (await CheckLoginStatusAsync())
+                            return;
+
+                        // Any earlier maintenance or permission notice is cleared only after
+                        // permissions, server health and the login check have all passed. Only
+                        // then does the automatic biometric prompt start.
+                        MakeAvailable();
+                        await PerformBiometricAuthIfAvailableAsync();
+                    }
+                }
+                catch
+                {
+                    // If any step throws, the page is made available so the user is not stuck
+                    // behind a notice or an invisible form, and the exception is rethrown to
+                    // SafeAsyncVoid.
+                    MakeAvailable();
+                    throw;
+                }
+                finally
+                {
+                    // The reentrancy guard is always released, including on the early returns
+                    // above.
+                    isInOnAppearing = false;
+                }
+            });
+        }
+
+        private async Task<bool> CheckLoginStatusAsync()
+        {
+            try
+            {
+                //If there are existing credentials saved, check that they're still valid
+                if (AuthApi.HasCredentials && !string.IsNullOrWhiteSpace(AuthStorage.LastSignedInUsername))
+                {
+                    //Hide contents during auto-login, to avoid text flickery
+                    LoginFrame.Opacity = 0;
+                    // Both elements are faded back in below. If navigation succeeds first, they
+                    // stay hidden because the page is being replaced.
+                    LoginButton.Opacity = 0;
+
+                    //Attempt the login check
+                    var loggedIn = await this.WithActivityMessageAsync("Please wait...",
+                        () => AuthApi.IsLoggedInAsync(LoginCheckTimeout.Seconds()));
+
+                    // A false or failed token check falls through to the fade-in, so the user can
+                    // sign in manually.
+                    if (loggedIn)
+                    {
+                        Log.Activity(nameof(LoginPage), "Automatic login succeeded; moving to main page immediately");
+
+                        //If the existing token is valid, log in immediately
+                        AuthStorage.IsSignedIn = true;
+                        await NavigateToMainAsync();
+                        return true;
+                    }
+                }
+
+                //Make contents visible now that login check has been performed
+                await Task.WhenAll(LoginFrame.FadeTo(1), LoginButton.FadeTo(1));
+            }
+            catch (ApiCallException e) when (e.ErrorCodes.Contains("-314159"))
+            {
+                // The maintenance error code is handled the same way in CheckServerStatusAsync.
+                // Returning false here leads the caller on to MakeAvailable, which clears this
+                // notice again.
+                MakeUnavailable("Down For Maintenance",
+                    "The application servers are currently offline due to scheduled maintenance, and you will be unable to sign in. Please try again later.");
+                return false;
+            }
+            catch (ApiCallException e)
+            {
+                // Other API errors are only logged, and the form is not faded back in on this
+                // path.
+                Log.Error("An error occurred during initial login page status check:");
+                Log.Error(e.ToString());
+            }
+
+            return false;
+        }
+
+        private async Task<bool> CheckServerStatusAsync()
+        {
+            try
+            {
+                // The check is limited by LoginCheckTimeout, so 5 seconds.
+                await GeneralApi.HealthCheckAsync(LoginCheckTimeout.Seconds());
+            }
+            catch (ApiCallException e) when (e.ErrorCodes.Contains("-314159"))
+            {
+                MakeUnavailable("Down For Maintenance",
+                    "The application servers are currently offline due to scheduled maintenance, and you will be unable to sign in. Please try again later.");
+                return false;
+            }
+            catch (ApiCallException e)
+            {
+                Log.Error("An error occurred during initial login page status check:");
+                Log.Error(e.ToString());
+            }
+
+            // A failed health check other than maintenance still counts as reachable, so the login
+            // check is still attempted.
+            return true;
+        }
+
+        private void MakeAvailable()
+        {
+            Model.AppUnavailable = false;
+            Model.UnavailableTitle = null;
+            Model.UnavailableMessage = null;
+            Model.UnavailableAction = null;
+        }
+
+        private void MakeUnavailable(string title, string message, string actionText = null, EventHandler<object> actionHandler = null)
+        {
+            Model.UnavailableTitle = title;
+            Model.UnavailableMessage = message;
+            // An action is attached only when both the text and the handler are given. Otherwise
+            // any previous action is cleared, so a stale button does not carry over.
+            if (!string.IsNullOrEmpty(actionText) && actionHandler != null)
+                Model.UnavailableAction = new UiAction(new Utility.EventCommand(actionHandler)) { ActionText = actionText };
+            else
+                Model.UnavailableAction = null;
+            // AppUnavailable is set last, after the title, message and action are already in place
+            // for anything bound to it.
+            Model.AppUnavailable = true;
+        }
+
+        private async Task<bool> CheckPermissionsAsync()
+        {
+            //Location (required for app use)
+            if (!await Permissions.RequestPermissionAsync<Permissions.LocationWhenInUse>(
+                "You must grant this app permissions to access your location in order to sign in. " +
+                "Because you have previously denied access, you must grant the permission manually in your device settings."))
+            {
+                MakeUnavailable(
+                    "Permissions Required",
+                    "You must grant this app permissions to access your location in order to sign in. " +
+                    "Because you have previously denied access, you must grant the permission manually in your device settings.",
+                    actionText: "Open Settings",
+                    (o, e) => AppInfo.ShowSettingsUI());
+
+                return false;
+            }
+
+//iOS 14 introduced "Reduced Accuracy" location permissions, and you have to tell the user to put the app in "Precise" mode for camera use
+//Plugin.Media tries to apply GPS metadata even when location is off and it crashes when it doesn't have permission, so this check prevents that
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                // The check runs on iOS only. The stored comment explains that the camera plugin
+                // crashes without precise location.
+                bool preciseLocationApproved = await Geolocation.CheckForPreciseLocationAsync();
+
+                if (!preciseLocationApproved)
+                {
+                    //RequestPreciseLocationAsync() generates an alert on its own
+                    preciseLocationApproved = await Geolocation.RequestPreciseLocationAsync();
+                }
+
+                // This also covers the case where the user declines the request prompt.
+                if (!preciseLocationApproved)
+                {
+                    MakeUnavailable(
+                        "Precise Location Required",
+                        "You must grant this app permissions to access your Precise location so that photos taken for inspections contain an accurate location tag.",
+                        actionText: "Open Settings",
+                        (o, e) => AppInfo.ShowSettingsUI());
+
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        private void OnLoginButtonClicked(object sender, EventArgs e)
+        {
+            AsyncHelper.SafeAsyncVoid(async () =>
+            {
+                if (AuthApi == null)
+                    return;
+
+                // Permissions are checked again because they can be revoked after the page
+                // appeared.
+                if (!await CheckPermissionsAsync())
+                {
+                    Log.Activity(nameof(LoginPage), "Permissions check failed while attempting to log in");
+                    return;
+                }
+
+                // Enrollment state and the previous username are read before sign-in, which
+                // overwrites LastSignedInUsername. The comparison below needs the old values.
+                var wereBiometricsEnabled = await this.Biometrics.AreBiometricsEnrolledAsync();
+                var lastSignedInUsername = AuthStorage.LastSignedInUsername;
+
+                var success = await this.WithActivityMessageAsync("Logging in...",
+                    () => AuthApi.GetAuthTokenCredentialsAsync(Model.Username, Model.Password));
+
+                Log.Activity(nameof(LoginPage), "Login attempt was " + (success ? "successful" : "unsuccessful"));
+
+                if (success)
+                {
+                    //This is kept to pre-fill the username field when resuming the app
+                    await AuthStorage.UpdateLastSignedInUsernameAsync(Model.Username);
+
+                    //Ask if the user wants to enable biometrics on this device
+                    var canEnrollBiometrics = await this.Biometrics.AreBiometricsAvailableAsync();
+                    if (canEnrollBiometrics)
+                        canEnrollBiometrics = !await this.Biometrics.AreBiometricsEnrolledAsync();
+                    // The enrollment question is asked at most once per install. The preference is
+                    // saved before the dialog, so dismissing the dialog still counts as having
+                    // asked.
+                    if (canEnrollBiometrics && !AppPreferences.AskedForBiometricEnrollment)
+                    {
+                        await this.AppPreferences.SetAskedForBiometricEnrollmentAsync(true);
+                        var confirm = await this.DisplayAlert("Enable Biometrics", "Would you like to enable biometrics sign-in? " +
+                            "This will allow logging into your MAPS account without a password on this device.", "Yes", "No");
+                        if (confirm)
+                        {
+                            var enrolled = false;
+                            var errored = false;
+                            var failedReason = string.Empty;
+
+                            Log.Activity(nameof(LoginPage), "User opted into biometrics, attempting enrollment");
+
+                            try
+                            {
+                                enrolled = await this.Biometrics.TryEnrollAsync(
+                                    "Enable Biometrics", 
+                                    "Confirm your identity to enable biometric sign-in", 
+                                    default);
+
+                                if (enrolled)
+                                    Log.Activity(nameof(LoginPage), "Biometrics enrollment succeeded");
+                                else
+                                    Log.Activity(nameof(LoginPage), "Biometrics enrollment failed");
+                            }
+                            catch (TaskCanceledException)
+                            {
+                                Log.Activity(nameof(LoginPage), "Biometrics enrollment was cancelled");
+                                // A cancellation shows a softer message. Only a thrown error skips
+                                // the alert, because ErrorUtility has already shown one.
+                                failedReason = "If you change your mind, you can enable biometrics sign-in later in the app settings.";
+                            }
+                            catch (Exception e2)
+                            {
+                                errored = true;
+                                await ErrorUtility.ShowErrorMessageAsync(e2);
+                            }
+
+                            if (enrolled)
+                            {
+                                Toasts.ShowToast("Biometric sign-in successfully enabled", ToastLength.Short);
+                            }
+                            else if (!errored)
+                            {
+                                if (string.IsNullOrWhiteSpace(failedReason))
+                                    failedReason = "Could not enable biometric sign-in. You can try to enable it again later in the app settings.";
+                                await this.DisplayAlert("Enable Biometrics", failedReason, "OK");
+                            }
+                        }
+                    }
+
+                    //For security reasons, the last-signed in user's biometrics are disabled when signing in as someone else
+                    if (wereBiometricsEnabled &&
+                        lastSignedInUsername != null &&
+                        !lastSignedInUsername.Equals(Model.Username, StringComparison.OrdinalIgnoreCase))
+                    {
+                        // The user may have enrolled just above, before this check. That
+                        // enrollment is removed too if the username changed.
+                        Log.Activity(nameof(LoginPage), "Biometrics were disabled because the user \"" + Model.Username + 
+                            "\" signed in, but the biometric credentials were for \"" + lastSignedInUsername + "\"");
+                        await this.Biometrics.UnenrollAsync();
+                        await this.DisplayAlert("Biometrics Disabled", "Biometric sign-in was disabled because you signed in with a " +
+                            "different username than last time. Biometrics may be re-enabled in the application settings.", "OK");
+                    }
+
+                    //Flag user as signed in and navigate to app main page
+                    AuthStorage.IsSignedIn = true;
+
+                    //Disable the login page to hide the "shifting" behavior that occurs due to the modal nav animation not capturing the raised
+                    //keyboard properly, seems to work okay otherwise
+                    if (Device.RuntimePlatform == Device.iOS)
+                    {
+                        // The page is disabled for 500 ms before navigation on iOS only.
+                        this.IsEnabled = false;
+                        await Task.Delay(500);
+                        this.IsEnabled = true;
+                    }
+
+                    await NavigateToMainAsync();
+                }
+                else
+                {
+                    Log.Activity(nameof(LoginPage), "Login attempt failed");
+
+                    //Let the user know their username or password was incorrect
+                    Password.Text = string.Empty;
+                    await DisplayAlert("Error", "Invalid Login, try again", "OK");
+                }
+            });
+        }
+
+        private void OnFingerprintButtonClicked(object sender, EventArgs e)
+        {
+            AsyncHelper.SafeAsyncVoid(PerformBiometricAuthIfAvailableAsync);
+        }
+
+        private void OnForgotPasswordClicked(object sender, EventArgs e)
+        {
+            AsyncHelper.SafeAsyncVoid(async () =>
+            {
+                var result = await new PromptDialog()
+                    .SetInputKeyboard(Keyboard.Email)
+                    .SetInputPlaceholder("MAPS Username")
+                    .SetPositiveText("Submit")
+                    .SetValidationCallback(input => input.IsNullOrWhiteSpace() ? "Username is required" : null)
+                    .ShowDialogAsync("Forgot Password", "Enter your MAPS username to request a password reset");
+
+                if (result.Button == DialogButton.Positive)
+                {
+                    Log.Activity(nameof(LoginPage), "User requested a password reset");
+
+                    var resetSuccess =
+                        await this.WithActivityMessageAsync("Please wait...", async () => await AuthApi.RequestPasswordResetAsync(result.Value));
+
+                    if (resetSuccess)
+                        Toasts.ShowToast("Password reset e-mail sent", ToastLength.Short);
+                    else
+                        await DisplayAlert("Error", "Failed to send password reset e-mail. Please contact customer service.", "OK");
+                }
+            });
+        }
+
+        private void OnHelpAndSupportClicked(object sender, EventArgs e)
+        {
+            AsyncHelper.SafeAsyncVoid(() => HelpAndSupportService.SubmitSupportRequestAsync(this));
+        }
+
+        private void OnKeyboardShownHidden()
+        {
+            AsyncHelper.SafeAsyncVoid(ScrollToBottom);
+        }
+
+        private void OnInputChanged(object sender, TextChangedEventArgs e)
+        {
+            ValidateInput();
+        }
+
+        #endregion
+
+        #region Helpers
+
+        private void ValidateInput()
+        {
+            // Only null or empty counts as missing here; whitespace-only input still enables the
+            // login button.
+            bool valid = !Model.Username.IsNullOrEmpty() && !Model.Password.IsNullOrEmpty();
+
+            Model.CanLogIn = valid;
+        }
+
+        private async Task PerformBiometricAuthIfAvailableAsync()
+        {
+            // Without enrollment this returns silently, including when called from the fingerprint
+            // button.
+            if (!await this.Biometrics.AreBiometricsEnrolledAsync())
+                return;
+
+            //Cancel any existing biometric auth attempt and create a new cancellation token in case this was triggered from the fingerprint button
+            this.biometricAuthCancellationSource?.Cancel();
+            // A new source is created for each attempt, so an earlier cancellation cannot affect
+            // this attempt. OnAppSleep cancels it through the field.
+            this.biometricAuthCancellationSource = new CancellationTokenSource();
+
+            try
+            {
+                var (success, token) = await this.Biometrics.TryAuthenticateAsync("Sign In", "Use biometrics to sign into your account",
+                    this.biometricAuthCancellationSource.Token);
+                Log.Activity(nameof(LoginPage), "Biometric login attempt " + (success ? "succeeded" : "failed"));
+
+                if (success)
+                {
+                    //Attempt to log into the API with biometric credentials
+                    var loggedIn = await this.WithActivityMessageAsync("Logging in...",
+                        () => AuthApi.GetAuthTokenBiometricsAsync(token));
+
+                    // A rejected biometric token falls through to the failure alert and
+                    // unenrollment below.
+                    if (loggedIn)
+                    {
+                        AuthStorage.IsSignedIn = true;
+                        await NavigateToMainAsync();
+                        return;
+                    }
+                }
+
+                // Reached when the biometric check itself fails or the API rejects the token.
+                // Either way the stored biometric credentials are removed.
+                await this.DisplayAlert("Failed", "Biometric sign-in failed. Please sign in " +
+                    "with your MAPS credentials.", "OK");
+
+                //Clear biometric credentials if they were invalid
+                await this.Biometrics.UnenrollAsync();
+            }
+            catch (TaskCanceledException)
+            {
+                // A cancellation keeps the enrollment, so the user can try again with the
+                // fingerprint button.
+                Log.Activity(nameof(LoginPage), "Biometric login attempt was cancelled");
+            }
+            catch (ApiCallException e) when (e.ErrorCodes.ContainsOneOf("-9005", "-9006"))
+            {
+                //Handle user having changed their password or username
+                await this.DisplayAlert("Credentials Expired", "Your biometric credentials have expired and you will need to sign in with your MAPS " +
+                    "username and password. Once you sign in, you can re-enable biometrics in the application settings.", "OK");
+
+                //Clear biometric credentials when they've expired
+                await this.Biometrics.UnenrollAsync();
+            }
+            finally
+            {
+                // The button visibility is refreshed on every path, because the code above may
+                // have unenrolled.
+                await UpdateBiometricStatus();
+            }
+        }
+
+        private async Task UpdateBiometricStatus()
+        {
+            // The button is shown only if biometrics are enrolled and a previous username is
+            // known.
+            Model.BiometricAuthAvailable = await this.Biometrics.AreBiometricsEnrolledAsync() && !string.IsNullOrWhiteSpace(AuthStorage.LastSignedInUsername);
+            var biometricType = await this.Biometrics.GetBiometricsTypeAsync();
+            Model.BiometricAuthIsFacialRecognition = biometricType == BiometricsType.FaceRecognition;
+        }
+
+        private async Task ScrollToBottom()
+        {
+            // The delay lets the layout settle after the keyboard change before the scroll offset
+            // is calculated.
+            await Task.Delay(200);
+
+            // The page scrolls down by the keyboard height while the keyboard is open, and back to
+            // the top when it closes.
+            await ScrollView.ScrollToAsync(0, KeyboardService.IsKeyboardOpen ? KeyboardService.KeyboardHeight : 0, true);
+        }
+
+        private async Task NavigateToMainAsync()
+        {
+            // The main page is pushed first and this page is removed afterwards, so the stack
+            // never becomes empty.
+            await this.Navigation.PushAsync(new MainPage());
+            this.Navigation.RemovePage(this);
+        }
+        #endregion
+    }
+}
