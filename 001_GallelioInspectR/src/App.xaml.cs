@@ -7,6 +7,7 @@ using Humanizer;
 using Microsoft.Extensions.Options;
 using Nito.AsyncEx;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Gallelio.InspectR.Extensions;
@@ -23,6 +24,7 @@ using Log = Gallelio.InspectR.Utility.Log;
 
 namespace Gallelio.InspectR
 {
+  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class App : Application
   {
     #region Private Fields
@@ -139,7 +141,7 @@ namespace Gallelio.InspectR
       MainPage = new LoginPage().AsNavigationPage();
 
       // MainPage was just set, so this reaches the login page.
-      IApplicationEventHandler eventHandler = GetCurrentPage() as IApplicationEventHandler;
+      IApplicationEventHandler eventHandler = this.GetCurrentPage() as IApplicationEventHandler;
 
       eventHandler?.OnAppStart();
     }
@@ -156,7 +158,7 @@ namespace Gallelio.InspectR
 
         await sessionService.CheckSessionAsync();
 
-        IApplicationEventHandler eventHandler = GetCurrentPage() as IApplicationEventHandler;
+        IApplicationEventHandler eventHandler = this.GetCurrentPage() as IApplicationEventHandler;
 
         eventHandler?.OnAppResume();
       });
@@ -166,7 +168,7 @@ namespace Gallelio.InspectR
     {
       base.OnSleep();
 
-      IApplicationEventHandler eventHandler = GetCurrentPage() as IApplicationEventHandler;
+      IApplicationEventHandler eventHandler = this.GetCurrentPage() as IApplicationEventHandler;
 
       eventHandler?.OnAppSleep();
 

@@ -127,7 +127,9 @@ namespace Gallelio.InspectR.Services
 	public enum PermissionResult
 	{
 		Granted,
-		Denied
+		Denied,
+		Unknown,
+		Disabled
 	}
 }
 namespace Gallelio.InspectR.Services.Abstract
@@ -136,6 +138,6 @@ namespace Gallelio.InspectR.Services.Abstract
 	{
 		global::System.Threading.Tasks.Task SavePhotoToGalleryAsync(global::System.IO.Stream photoStream, string photoFilename);
 
-		global::System.Threading.Tasks.Task<bool> VerifyPhotoPermissionsAsync(bool requestIfNeeded = true);
+		global::System.Threading.Tasks.Task<bool> VerifyPhotoPermissionsAsync(bool reverifyLimited = true);
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
 
@@ -51,5 +52,28 @@ namespace Gallelio.InspectR.Effects
                 effect.Color = newColor;
             }
         }
+    }
+
+    public class NavigationBarColorEffect : RoutingEffect, INotifyPropertyChanged
+    {
+        public const string EffectId = "NavigationBarColorEffect";
+
+        private Color color;
+
+        public NavigationBarColorEffect() : base($"Gallelio.{EffectId}")
+        {
+        }
+
+        public Color Color
+        {
+            get => color;
+            set
+            {
+                color = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(NavBar.ColorProperty.PropertyName));
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
 
@@ -40,5 +41,32 @@ namespace Gallelio.InspectR.Effects
 
             effect.Text = text;
         }
+    }
+
+    public class TooltipEffect : RoutingEffect, INotifyPropertyChanged
+    {
+        public const string EffectId = "TooltipEffect";
+
+        private string text;
+
+        public TooltipEffect() : base($"Gallelio.{EffectId}")
+        {
+        }
+
+        /// <summary>
+        /// The change is raised under the attached property's name, which the platform effects
+        /// listen for.
+        /// </summary>
+        public string Text
+        {
+            get => text;
+            set
+            {
+                text = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(Tooltip.TooltipTextProperty.PropertyName));
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

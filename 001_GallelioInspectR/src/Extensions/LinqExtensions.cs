@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Gallelio.InspectR.Extensions {
     public static class LinqExtensions {
@@ -96,6 +98,27 @@ namespace Gallelio.InspectR.Extensions {
                 action(element, i);
             }
         }
+
+        /// <summary>
+        /// Starts the body for every element at once and completes when all have completed.
+        /// </summary>
+        public static Task ForEachAsync<T>(this IEnumerable<T> source, System.Func<T, Task> body)
+            => Task.WhenAll(source.Select(body));
+
+        /// <summary>
+        /// The source is split into degreeOfParallelism chunks, each worked through in order on
+        /// its own thread-pool task.
+        /// </summary>
+        public static Task ForEachAsync<T>(this IEnumerable<T> source, int degreeOfParallelism, System.Func<T, Task> body)
+            => Task.WhenAll(Partitioner.Create(source).GetPartitions(degreeOfParallelism).Select(partition => Task.Run(async () => {
+                using (partition) {
+                    while (partition.MoveNext()) {
+                        await body(partition.Current);
+                    }
+                }
+            })));
+
+        public static bool ContainsOneOf<T>(this IEnumerable<T> source, params T[] values) => values.Any(source.Contains);
 
         /// <summary>
         /// Returns -1 when nothing matches or the collection is empty.

@@ -4,11 +4,13 @@ using System.Threading.Tasks;
 using Microsoft.IdentityModel.Tokens;
 using Xamarin.Forms;
 
+using static Gallelio.InspectR.Extensions.DictionaryExtensions;
+
 namespace Gallelio.InspectR.Services
 {
     /// <summary>
-    /// Persists sign-in state in Application.Current.Properties; IsSignedIn is not persisted and
-    /// resets each launch.
+    /// Persists sign-in state in Application.Current.Properties and reads it back at construction;
+    /// IsSignedIn is not persisted and resets each launch.
     /// </summary>
     public class AuthStorage
     {
@@ -18,6 +20,22 @@ namespace Gallelio.InspectR.Services
         private const string SessionTokenPropertyKey = "Auth:SessionToken";
         private const string SessionTokenExpiryTimePropertyKey = "Auth:SessionTokenExpiryTime";
         private const string LastSignedInUsernamePropertyKey = "Auth:LastSignedInUsername";
+
+        public AuthStorage()
+        {
+            // Reads back what the Update methods saved, so a session survives a restart; absent keys
+            // leave the defaults.
+            var properties = Application.Current.Properties;
+
+            string biometricsToken = properties.GetOrDefault(BiometricsTokenPropertyKey, default(string));
+            string biometricsTokenIv = properties.GetOrDefault(BiometricsTokenIvPropertyKey, default(string));
+            BiometricsToken = biometricsToken == null ? null : Convert.FromBase64String(biometricsToken);
+            BiometricsTokenIv = biometricsTokenIv == null ? null : Convert.FromBase64String(biometricsTokenIv);
+            BiometricsTokenExpiryTime = properties.GetOrDefault(BiometricsTokenExpiryTimePropertyKey, default(DateTime));
+            SessionToken = properties.GetOrDefault(SessionTokenPropertyKey, default(string));
+            SessionTokenExpiryTime = properties.GetOrDefault(SessionTokenExpiryTimePropertyKey, default(DateTime?));
+            LastSignedInUsername = properties.GetOrDefault(LastSignedInUsernamePropertyKey, default(string));
+        }
 
         public bool IsSignedIn { get; set; }
 

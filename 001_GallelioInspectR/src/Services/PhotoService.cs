@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using Microsoft.Extensions.Options;
 using Gallelio.InspectR.Exceptions;
 using Gallelio.InspectR.Extensions;
@@ -17,10 +16,10 @@ using Gallelio.InspectR.Services.Abstract;
 using Gallelio.InspectR.Services.Abstract.Permissions;
 using Gallelio.InspectR.Services.Api;
 using Gallelio.InspectR.Services.Data;
+using Gallelio.InspectR.UI.Pages;
 using Gallelio.InspectR.Utility;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Realms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -95,7 +94,7 @@ namespace Gallelio.InspectR.Services
 
                 // GET CURRENT LOCATION -------------------------------------------------------------------
 
-                Location currentLocation = null;
+                Xamarin.Essentials.Location currentLocation = null;
                 // Permission and support failures are only recorded in the catches. The alerts are
                 // shown after the try block.
                 int locationError = 0; // 0 == none, 1 == location disabled, 2 == location unavailable
@@ -458,6 +457,32 @@ namespace Gallelio.InspectR.Services
             // Refreshes this instance so that the placeholders just written are visible to readers
             // on it.
             await PhotosRepo.Realm.RefreshAsync();
+        }
+
+        /// <summary>
+        /// The menu of a photo label: take a photo, add from the gallery or add "unavailable" placeholders, and view
+        /// the photo when the label has one (orderPhoto may be null). Cancel does nothing.
+        /// </summary>
+        public async Task ShowPhotoMenuAsync(Page page, Order order, PhotoLabel label, OrderPhoto orderPhoto)
+        {
+            const string view = "View Photo", take = "Take Photo", gallery = "Add from Gallery", unavailable = "Add Unavailable Photo";
+            var buttons = orderPhoto == null ? new[] { take, gallery, unavailable } : new[] { view, take, gallery, unavailable };
+
+            switch (await page.DisplayActionSheet(label.Name, "Cancel", null, buttons))
+            {
+                case view:
+                    await page.Navigation.PushAsync(new PhotoDetailsPage { Order = order, SelectedPhoto = orderPhoto });
+                    break;
+                case take:
+                    await TakePhotoAsync(order, label, page);
+                    break;
+                case gallery:
+                    await AddPhotosFromGalleryAsync(order, page, label);
+                    break;
+                case unavailable:
+                    await AddUnavailablePhotoAsync(order, label, page);
+                    break;
+            }
         }
 
         public async Task<bool> ConfirmUploadIfNeededAsync(Page currentPage)

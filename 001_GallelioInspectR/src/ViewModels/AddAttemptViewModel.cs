@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Gallelio.InspectR.Extensions;
 using Gallelio.InspectR.Models.Realm;
 using Gallelio.InspectR.Utility;

@@ -23,6 +23,8 @@ using Xamarin.Forms;
 using Object=Java.Lang.Object;
 using View = Android.Views.View;
 
+[assembly: ExportEffect(typeof(Gallelio.InspectR.Droid.Effects.LongPressEffect), "LongPressEffect")]
+
 namespace Gallelio.InspectR.Droid.Effects
 {
     /// <summary>

@@ -13,6 +13,8 @@ using AndroidX.Core.Graphics;
 using AndroidX.Core.View;
 using Android.Util;
 
+[assembly: ExportEffect(typeof(Gallelio.InspectR.Droid.Effects.NavigationBarColorEffect), "NavigationBarColorEffect")]
+
 namespace Gallelio.InspectR.Droid.Effects
 {
     /// <summary>

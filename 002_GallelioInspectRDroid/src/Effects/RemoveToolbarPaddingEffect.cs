@@ -11,6 +11,9 @@ using Xamarin.Forms.Platform.Android;
 using XamarinPlatform = Xamarin.Forms.Platform.Android.Platform;
 using Debug = System.Diagnostics.Debug;
 using GallelioUtility = Gallelio.InspectR.Utility;
+using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
+
+[assembly: ExportEffect(typeof(Gallelio.InspectR.Droid.Effects.RemoveToolbarPaddingEffect), "RemoveToolbarPaddingEffect")]
 
 namespace Gallelio.InspectR.Droid.Effects
 {

@@ -17,6 +17,8 @@ using AndroidUtil = Android.Util;
 using GallelioUtility = Gallelio.InspectR.Utility;
 using View = Android.Views.View;
 
+[assembly: ExportEffect(typeof(Gallelio.InspectR.Droid.Effects.TooltipEffect), "TooltipEffect")]
+
 namespace Gallelio.InspectR.Droid.Effects
 {
     /// <summary>

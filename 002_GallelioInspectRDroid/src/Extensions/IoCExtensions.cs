@@ -1,5 +1,5 @@
 using Autofac;
-using Gallelio.InspectR.IoC.Extensions;
+using Gallelio.InspectR.Extensions.IoC;
 using System;
 using Android.App;
 using Android.Content;

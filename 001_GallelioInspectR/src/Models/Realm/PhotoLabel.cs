@@ -9,7 +9,7 @@ namespace Gallelio.InspectR.Models.Realm
     /// reflection.
     /// </summary>
     [Preserve(AllMembers = true)]
-    public class PhotoLabel : Realms.RealmObject
+    public class PhotoLabel : global::Realms.RealmObject
     {
         /// <summary>
         /// Built from the order's confirmation code and the label ID, so the same label ID can

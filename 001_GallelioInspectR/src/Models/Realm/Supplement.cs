@@ -6,7 +6,7 @@ namespace Gallelio.InspectR.Models.Realm
     /// Realm-persisted supplement with an ID and name.
     /// </summary>
     [Preserve(AllMembers = true)]
-    public class Supplement : Realms.RealmObject
+    public class Supplement : global::Realms.RealmObject
     {
         public int Id { get; set; }
         public string Name { get; set; }

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using FFImageLoading;
 using Microsoft.Extensions.Options;
 using Gallelio.InspectR.Options;
-using Realms;
 
 namespace Gallelio.InspectR.Services.Abstract
 {

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Xamarin.Essentials;
 
 namespace Gallelio.InspectR.Services.Abstract
 {

@@ -9,7 +9,6 @@ using Gallelio.InspectR.Models.Api.Responses.Auth;
 using Gallelio.InspectR.Options;
 using Gallelio.InspectR.Services.Abstract;
 using Gallelio.InspectR.Utility;
-using Xamarin.Essentials;
 using Microsoft.Extensions.Options;
 
 namespace Gallelio.InspectR.Services.Api
@@ -81,8 +80,8 @@ namespace Gallelio.InspectR.Services.Api
                     Password      = password,
                     UniqueId      = deviceIdService.GetDeviceUniqueId(),
                     AppVersion    = generalOptions.AppVersion,
-                    DeviceVersion = DeviceInfo.Manufacturer + " " + DeviceInfo.Model,
-                    OsVersion     = $"{DeviceInfo.Platform} {DeviceInfo.Version} ({DeviceInfo.VersionString})",
+                    DeviceVersion = DeviceInfoUtility.DeviceModelString,
+                    OsVersion     = DeviceInfoUtility.OsVersionString,
                 },
                 authorization: false);
 
@@ -101,8 +100,8 @@ namespace Gallelio.InspectR.Services.Api
                     AuthToken     = token,
                     UniqueId      = deviceIdService.GetDeviceUniqueId(),
                     AppVersion    = generalOptions.AppVersion,
-                    DeviceVersion = DeviceInfo.Manufacturer + " " + DeviceInfo.Model,
-                    OsVersion     = $"{DeviceInfo.Platform} {DeviceInfo.Version} ({DeviceInfo.VersionString})",
+                    DeviceVersion = DeviceInfoUtility.DeviceModelString,
+                    OsVersion     = DeviceInfoUtility.OsVersionString,
                 },
                 authorization: false);
 

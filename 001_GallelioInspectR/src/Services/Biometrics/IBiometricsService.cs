@@ -11,7 +11,11 @@ namespace Gallelio.InspectR.Services.Biometrics
         Unknown = -1,
         None = 0,
         FaceRecognition = 1,
-        Fingerprint = 2
+        Fingerprint = 2,
+        /// <summary>
+        /// The device has biometrics hardware, but it cannot be used now.
+        /// </summary>
+        Unavailable = 3
     }
     
     public interface IBiometricsService

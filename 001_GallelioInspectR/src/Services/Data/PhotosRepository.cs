@@ -252,9 +252,9 @@ namespace Gallelio.InspectR.Services.Data
             // handle unmanaged photo labels
             if (label is { IsManaged: false })
             {
-                // The unmanaged label is replaced by the stored label with the same ID; that
+                // The unmanaged label is replaced by the stored label with the same key; that
                 // result is null if no such label is stored.
-                label = Realm.Find<PhotoLabel>(label.Id);
+                label = Realm.Find<PhotoLabel>(label.Key);
             }
 
             // Set label
@@ -321,8 +321,10 @@ namespace Gallelio.InspectR.Services.Data
                 }
             }
 
-            await using FileStream fileStream = File.OpenWrite(fullPhotoFilePath);
-            await photoStream.CopyToAsync(fileStream);
+            await using (FileStream fileStream = File.OpenWrite(fullPhotoFilePath))
+            {
+                await photoStream.CopyToAsync(fileStream);
+            }
 
             localPhoto.FilePath = photoFilePath;
             localPhoto.ImageSource = photoFilePath;
@@ -379,7 +381,7 @@ namespace Gallelio.InspectR.Services.Data
                 // Attach photo to selected label
                 if (!label.IsManaged)
                 {
-                    label = Realm.Find<PhotoLabel>(label.Id);
+                    label = Realm.Find<PhotoLabel>(label.Key);
                 }
 
                 photo.Label = label;

@@ -7,6 +7,7 @@ using Gallelio.InspectR.Services.Abstract;
 using Gallelio.InspectR.Services.Api;
 using Gallelio.InspectR.Utility;
 using Newtonsoft.Json;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -15,6 +16,11 @@ namespace Gallelio.InspectR.UI.Pages
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AddAttemptPage : ContentPage
 	{
+		/// <summary>
+		/// Bindable property used to update order using bindings.
+		/// </summary>
+		public static readonly BindableProperty OrderProperty = BindableProperty.Create("Order", typeof(Models.Realm.Order), typeof(AddAttemptPage), null, BindingMode.OneWay, null, OnOrderPropertyChanged, null, null, null);
+
 		/// <summary>
 		/// Runs on every change of Order and rebuilds the option lists.
 		/// </summary>
@@ -119,6 +125,9 @@ namespace Gallelio.InspectR.UI.Pages
 					return;
 				}
 
+				// The attempt is placed where the device is when it is saved.
+				Model.Location ??= await GetLocationAsync();
+
 				// A missing location is sent as 0,0. An appointment date without a time falls at
 				// midnight, and the call duration goes in seconds, so a 1:30 call is sent as 90.
 				var attempt = new Models.Api.Attempt
@@ -137,7 +146,7 @@ namespace Gallelio.InspectR.UI.Pages
 					ResultId = Model.AttemptResult.Id,
 					NumberObtained = Model.PhoneNumberObtained,
 					
-					AppointmentDateTime = Model.AppointmentDate?.Add(Model.AppointmentTime ?? TimeSpan.Zero),
+					AppointmentDateTime = GetAppointmentDateTime(),
 					
 					Comments = Model.Comments,
 					
@@ -156,6 +165,40 @@ namespace Gallelio.InspectR.UI.Pages
 				
 				await Navigation.PopModalAsync();
 			});
+		}
+
+		/// <summary>
+		/// The last known position, or a fresh fix within 10 seconds; null when location is
+		/// disabled, not permitted or unavailable.
+		/// </summary>
+		private static async Task<Location> GetLocationAsync()
+		{
+			try
+			{
+				return await Geolocation.GetLastKnownLocationAsync()
+					?? await Geolocation.GetLocationAsync(new GeolocationRequest { Timeout = TimeSpan.FromSeconds(10) });
+			}
+			catch (Exception ex) when (ex is FeatureNotEnabledException || ex is FeatureNotSupportedException || ex is PermissionException)
+			{
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Gets the appointment date and time when an appointment is required.
+		/// </summary>
+		/// <returns>The combined appointment date and time, or null when no appointment is required.</returns>
+		private DateTime? GetAppointmentDateTime()
+		{
+			if (Model.AppointmentDateTimeRequired)
+			{
+				// The time span is added to the date, so a date at midnight plus 14:30 gives 14:30
+				// that day; spans of a day or more roll into later days.
+				return new DateTime?(Model.AppointmentDate.Add(Model.AppointmentTime));
+			}
+
+			// For a nullable DateTime, default is null, so any picked date and time are ignored.
+			return default;
 		}
 
 		private void EditorFocused(object sender, FocusEventArgs e)

@@ -20,6 +20,14 @@ using System.Net.Http;
 using Gallelio.InspectR.ViewModels;
 using Gallelio.InspectR.Exceptions;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using INameScope = Xamarin.Forms.Internals.INameScope;
+using NameScope = Xamarin.Forms.Internals.NameScope;
+using Application = Xamarin.Forms.Application;
+using VisualElement = Xamarin.Forms.VisualElement;
+using FFImageLoading.Svg.Forms;
+using Gallelio.InspectR.Converters;
+using Gallelio.InspectR.Extensions.Xaml;
+using Gallelio.InspectR.Utility.UI.Controls;
 
 namespace Gallelio.InspectR.UI.Pages
 {
@@ -45,6 +53,11 @@ namespace Gallelio.InspectR.UI.Pages
 
         #endregion
 
+        /// <summary>
+        /// The page itself, registered as "Page" so the item template can bind DrawerItemCommand.
+        /// </summary>
+        private Flyout Page;
+
         #region Public Properties
 
         public string AppVersionString => "Version " + GeneralOptions.AppVersion;
@@ -59,10 +72,13 @@ namespace Gallelio.InspectR.UI.Pages
 
         /// <summary>
         /// Replacing any of the three item collections re-runs RefreshItems so the menu shows the
-        /// new set.
+        /// new set. defaultValueCreator runs per instance, so each Flyout gets its own empty
+        /// collection; a plain defaultValue would share one list across every page using this
+        /// property.
         /// </summary>
         public static readonly BindableProperty PrimaryItemsProperty =
-            BindableProperty.Create(nameof(PrimaryItems), typeof(ICollection<DrawerItem>), typeof(Flyout), propertyChanged: (bo, o, n) => (bo as Flyout).RefreshItems());
+            BindableProperty.Create(nameof(PrimaryItems), typeof(ICollection<DrawerItem>), typeof(Flyout), propertyChanged: (bo, o, n) => (bo as Flyout).RefreshItems(),
+            defaultValueCreator: bindable => new ObservableCollection<DrawerItem>());
 
         public ICollection<DrawerItem> PrimaryItems
         {
@@ -71,7 +87,8 @@ namespace Gallelio.InspectR.UI.Pages
         }
 
         public static readonly BindableProperty SecondaryItemsProperty =
-            BindableProperty.Create(nameof(SecondaryItems), typeof(ICollection<DrawerItem>), typeof(Flyout), propertyChanged: (bo, o, n) => (bo as Flyout).RefreshItems());
+            BindableProperty.Create(nameof(SecondaryItems), typeof(ICollection<DrawerItem>), typeof(Flyout), propertyChanged: (bo, o, n) => (bo as Flyout).RefreshItems(),
+            defaultValueCreator: bindable => new ObservableCollection<DrawerItem>());
 
         public ICollection<DrawerItem> SecondaryItems
         {
@@ -144,6 +161,386 @@ namespace Gallelio.InspectR.UI.Pages
         }
         #endregion
 
+        /// <summary>
+        /// Builds the menu in code: the three drawer-item converters and the item template go into
+        /// Resources before any list reads "DrawerItemTemplate", since each list indexes Resources
+        /// directly. Header is taller on iOS, offset 30 for the status bar.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            var nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("Page", this);
+            if (StyleId == null)
+            {
+                StyleId = "Page";
+            }
+            Page = this;
+
+            Visual = VisualMarker.Material;
+            Title = "InspectR";
+            SetBinding(BackgroundColorProperty, CreateThemeColorBinding("ThemeBackgroundPrimary"));
+            Padding = new Thickness(0);
+            IconImageSource = new FontImageSource
+            {
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["MaterialIconFont"],
+                Glyph = "\uDB80\uDF5C",
+                Color = Color.White,
+                Size = 24
+            };
+
+            Resources.Add("DrawerItemCornerRadiusConverter", new BooleanSelectorConverter<float>
+            {
+                ValueWhenFalse = 28f,
+                ValueWhenTrue = 0f
+            });
+            Resources.Add("DrawerItemPaddingConverter", new BooleanSelectorConverter<Thickness>
+            {
+                ValueWhenFalse = new Thickness(28, 0, 0, 0),
+                ValueWhenTrue = new Thickness(0)
+            });
+            Resources.Add("DrawerItemMarginConverter", new BooleanSelectorConverter<Thickness>
+            {
+                ValueWhenFalse = new Thickness(-28, 0, 12, 0),
+                ValueWhenTrue = new Thickness(0)
+            });
+            Resources.Add("DrawerItemTemplate", new DataTemplate(LoadDrawerItemTemplate));
+
+            var allOrdersPage = new OrdersPage { Title = "All Orders" };
+            allOrdersPage.SetValue(OrdersPage.NoOrdersTextProperty, "No Orders");
+            PrimaryItems.Add(new DrawerItem
+            {
+                Title = "All Orders",
+                Icon = "\uDB81\uDD72",
+                IsDefault = true,
+                Page = allOrdersPage
+            });
+
+            var toInspectPage = new OrdersPage { Title = "Ready to Inspect" };
+            toInspectPage.SetValue(OrdersPage.FilterModeProperty, OrderFilterMode.ToInspect);
+            toInspectPage.SetValue(OrdersPage.NoOrdersTextProperty, "No Orders\nReady to Inspect");
+            PrimaryItems.Add(new DrawerItem
+            {
+                Title = "Ready to Inspect",
+                Icon = "\uDB80\uDD4C",
+                Page = toInspectPage
+            });
+
+            var inProgressPage = new OrdersPage { Title = "In Progress" };
+            inProgressPage.SetValue(OrdersPage.FilterModeProperty, OrderFilterMode.InProgress);
+            inProgressPage.SetValue(OrdersPage.NoOrdersTextProperty, "No Orders\nIn Progress");
+            PrimaryItems.Add(new DrawerItem
+            {
+                Title = "In Progress",
+                Icon = "\uDB82\uDE38",
+                Page = inProgressPage
+            });
+
+            var toUploadPage = new OrdersPage { Title = "Ready to Upload" };
+            toUploadPage.SetValue(OrdersPage.FilterModeProperty, OrderFilterMode.ToUpload);
+            toUploadPage.SetValue(OrdersPage.NoOrdersTextProperty, "No Orders\nReady to Upload");
+            PrimaryItems.Add(new DrawerItem
+            {
+                Title = "Ready to Upload",
+                Icon = "\uDB81\uDD52",
+                Page = toUploadPage
+            });
+
+            var settingsItem = new DrawerItem
+            {
+                IsFullWidth = true,
+                Title = "Settings",
+                Icon = "\uDB82\uDCBB"
+            };
+            settingsItem.Tapped += OnSettingsTapped;
+            SecondaryItems.Add(settingsItem);
+
+            var helpItem = new DrawerItem
+            {
+                IsFullWidth = true,
+                Title = "Help & Support",
+                Icon = "\uDB81\uDE25"
+            };
+            helpItem.Tapped += OnHelpTapped;
+            SecondaryItems.Add(helpItem);
+
+            var logOutItem = new DrawerItem
+            {
+                IsFullWidth = true,
+                Title = "Log Out",
+                Icon = "\uDB80\uDF43"
+            };
+            logOutItem.Tapped += OnLogOutTapped;
+            SecondaryItems.Add(logOutItem);
+
+            var root = new StackLayout { Spacing = 0 };
+            root.SetBinding(BackgroundColorProperty, CreateThemeColorBinding("ThemeBackgroundPrimary"));
+
+            var header = new AbsoluteLayout
+            {
+                VerticalOptions = LayoutOptions.Start,
+                HeightRequest = Device.RuntimePlatform == Device.iOS ? 180 : 150
+            };
+
+            var headerBackground = new Image
+            {
+                Source = "background.jpg",
+                Aspect = Aspect.AspectFill
+            };
+            AbsoluteLayout.SetLayoutBounds(headerBackground, new Rectangle(0, 0, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(headerBackground, AbsoluteLayoutFlags.All);
+            header.Children.Add(headerBackground);
+
+            var headerContent = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Padding = new Thickness(16),
+                Spacing = 16,
+                Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 30, 0, 0) : new Thickness(0)
+            };
+            AbsoluteLayout.SetLayoutBounds(headerContent, new Rectangle(0, 0, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(headerContent, AbsoluteLayoutFlags.All);
+
+            headerContent.Children.Add(new SvgCachedImage
+            {
+                WidthRequest = 56,
+                VerticalOptions = LayoutOptions.Center,
+                Source = ImageSource.FromFile("MillenniumLogo.svg")
+            });
+
+            var headerText = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+
+            var appNameLabel = new Label { Text = "InspectR" };
+            appNameLabel.SetBinding(Label.TextColorProperty, CreateThemeColorBinding("ThemeNavigationBarTextPrimary"));
+            appNameLabel.FontSize = Device.GetNamedSize(NamedSize.Title, typeof(Label));
+            headerText.Children.Add(appNameLabel);
+
+            var copyrightLabel = new Label { Text = Constants.Copyright };
+            copyrightLabel.SetBinding(Label.TextColorProperty, CreateThemeColorBinding("ThemeNavigationBarTextPrimary"));
+            copyrightLabel.LineBreakMode = LineBreakMode.WordWrap;
+            headerText.Children.Add(copyrightLabel);
+
+            headerContent.Children.Add(headerText);
+            header.Children.Add(headerContent);
+            root.Children.Add(header);
+
+            var scrollView = new ScrollView();
+            var menu = new StackLayout();
+
+            var primaryList = new FlexLayout();
+            primaryList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("PrimaryItems"));
+            BindableLayout.SetItemTemplate(primaryList, (DataTemplate)Resources["DrawerItemTemplate"]);
+            primaryList.Direction = FlexDirection.Column;
+            primaryList.VerticalOptions = LayoutOptions.Fill;
+            primaryList.Margin = new Thickness(0, 8, 0, 0);
+            menu.Children.Add(primaryList);
+
+            menu.Children.Add(new BoxView
+            {
+                HeightRequest = 1,
+                BackgroundColor = new Color(0, 0, 0, 0.06666667014360428),
+                Margin = new Thickness(0)
+            });
+
+            var dailyQueuesLabel = new Label { Text = "Daily Queues" };
+            dailyQueuesLabel.SetBinding(Label.TextColorProperty, CreateFadedColorBinding("ThemeTextSecondary", 0.65));
+            dailyQueuesLabel.Margin = new Thickness(16, 8, 16, 16);
+            menu.Children.Add(dailyQueuesLabel);
+
+            var dailyQueueList = new FlexLayout();
+            dailyQueueList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("DailyQueueItems"));
+            BindableLayout.SetItemTemplate(dailyQueueList, (DataTemplate)Resources["DrawerItemTemplate"]);
+            dailyQueueList.Direction = FlexDirection.Column;
+            dailyQueueList.VerticalOptions = LayoutOptions.FillAndExpand;
+            menu.Children.Add(dailyQueueList);
+
+            menu.Children.Add(new BoxView
+            {
+                HeightRequest = 1,
+                BackgroundColor = new Color(0, 0, 0, 0.06666667014360428),
+                VerticalOptions = LayoutOptions.EndAndExpand
+            });
+
+            var secondaryList = new FlexLayout();
+            secondaryList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("SecondaryItems"));
+            BindableLayout.SetItemTemplate(secondaryList, (DataTemplate)Resources["DrawerItemTemplate"]);
+            secondaryList.Direction = FlexDirection.Column;
+            secondaryList.VerticalOptions = LayoutOptions.End;
+            menu.Children.Add(secondaryList);
+
+            scrollView.Content = menu;
+            root.Children.Add(scrollView);
+
+            var versionLabel = new Label { VerticalOptions = LayoutOptions.End };
+            versionLabel.SetBinding(Label.TextProperty, new Binding("AppVersionString"));
+            versionLabel.SetBinding(Label.TextColorProperty, CreateFadedColorBinding("ThemeTextPrimary", 0.25));
+            versionLabel.Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(20, 8, 8, 8) : new Thickness(8);
+            root.Children.Add(versionLabel);
+
+            Content = root;
+        }
+
+        private object LoadDrawerItemTemplate()
+        {
+            var frame = new RippleFrame();
+            var titleLabel = new Label();
+            var nameScope = new NameScope();
+            // Each frame gets its own name scope so "DrawerItemLabel" is unique per instance
+            // rather than clashing across repeated items.
+            NameScope.SetNameScope(frame, nameScope);
+            ((INameScope)nameScope).RegisterName("DrawerItemLabel", titleLabel);
+            if (titleLabel.StyleId == null)
+            {
+                titleLabel.StyleId = "DrawerItemLabel";
+            }
+
+            // Corner radius, padding and margin all derive from IsFullWidth through converters
+            // looked up once when the template loads; a missing converter key throws
+            // ArgumentException here, not at binding time.
+            frame.SetBinding(Frame.CornerRadiusProperty, new Binding("IsFullWidth", converter: (IValueConverter)FindResource("DrawerItemCornerRadiusConverter")));
+            frame.SetBinding(Xamarin.Forms.Layout.PaddingProperty, new Binding("IsFullWidth", converter: (IValueConverter)FindResource("DrawerItemPaddingConverter")));
+            frame.SetBinding(View.MarginProperty, new Binding("IsFullWidth", converter: (IValueConverter)FindResource("DrawerItemMarginConverter")));
+            frame.HeightRequest = 48.0;
+            frame.BackgroundColor = Color.Transparent;
+
+            // The trigger compares against the string "True"; the bound IsSelected value is
+            // converted to that string for the match.
+            var selectedFrameTrigger = new DataTrigger(typeof(RippleFrame))
+            {
+                Binding = new Binding("IsSelected"),
+                Value = "True"
+            };
+            // The highlight is the theme accent at 12% alpha, giving a faint tint behind the
+            // selected entry.
+            var accentColor = new ColorExtension();
+            accentColor.SetValue(ColorExtension.AlphaProperty, 0.12);
+            accentColor.BaseColor = (Color)FindResource("ThemeAccent");
+            selectedFrameTrigger.Setters.Add(new Setter
+            {
+                Property = VisualElement.BackgroundColorProperty,
+                Value = ((IMarkupExtension<BindingBase>)accentColor).ProvideValue(null)
+            });
+            frame.Triggers.Add(selectedFrameTrigger);
+
+            var tapGesture = new TapGestureRecognizer();
+            // The command comes from the page, not the item, and the item itself is passed as
+            // the parameter so one page command serves every entry.
+            tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("DrawerItemCommand", source: Page));
+            tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            frame.GestureRecognizers.Add(tapGesture);
+
+            var content = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Padding = new Thickness(16.0, 0.0, 12.0, 0.0),
+                VerticalOptions = LayoutOptions.Center,
+                Spacing = 32.0
+            };
+
+            var icon = new Image
+            {
+                VerticalOptions = LayoutOptions.Center
+            };
+            var iconSource = new FontImageSource
+            {
+                FontFamily = (OnPlatform<string>)FindResource("MaterialIconFont")
+            };
+            iconSource.SetBinding(FontImageSource.GlyphProperty, new Binding("Icon"));
+            // The icon colour follows the title label's TextColor, so the selected-state
+            // trigger on the label recolours the icon as well without a trigger of its own.
+            iconSource.SetBinding(FontImageSource.ColorProperty, new Binding("TextColor", source: titleLabel));
+            iconSource.Size = 24.0;
+            icon.Source = iconSource;
+            content.Children.Add(icon);
+
+            titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
+            titleLabel.SetBinding(Label.TextColorProperty, CreateThemeColorBinding("ThemeTextSecondary"));
+            titleLabel.FontSize = 16.0;
+            titleLabel.VerticalOptions = LayoutOptions.Center;
+            var selectedTitleTrigger = new DataTrigger(typeof(Label))
+            {
+                Binding = new Binding("IsSelected"),
+                Value = "True"
+            };
+            selectedTitleTrigger.Setters.Add(new Setter
+            {
+                Property = Label.TextColorProperty,
+                Value = CreateThemeColorBinding("ThemeDependentAccent")
+            });
+            titleLabel.Triggers.Add(selectedTitleTrigger);
+            content.Children.Add(titleLabel);
+
+            var countLabel = new Label();
+            // The counter binds through the item's Page property, so the count reflects the
+            // target page rather than the item.
+            countLabel.SetBinding(Label.TextProperty, new Binding("Page.DrawerItemCount"));
+            countLabel.SetBinding(Label.TextColorProperty, CreateThemeColorBinding("ThemeTextSecondary"));
+            countLabel.FontSize = 12.0;
+            // FallbackValue "False" hides the counter when the Page path cannot be resolved.
+            countLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Page.HasDrawerItemCount") { FallbackValue = "False" });
+            countLabel.VerticalOptions = LayoutOptions.Center;
+            // EndAndExpand pushes the counter to the right edge of the row after icon and
+            // title.
+            countLabel.HorizontalOptions = LayoutOptions.EndAndExpand;
+            var selectedCountTrigger = new DataTrigger(typeof(Label))
+            {
+                Binding = new Binding("IsSelected"),
+                Value = "True"
+            };
+            selectedCountTrigger.Setters.Add(new Setter
+            {
+                Property = Label.TextColorProperty,
+                Value = CreateThemeColorBinding("ThemeDependentAccent")
+            });
+            countLabel.Triggers.Add(selectedCountTrigger);
+            content.Children.Add(countLabel);
+
+            frame.Content = content;
+            return frame;
+        }
+
+        /// <summary>
+        /// Searches the page's own resources first; application resources are only consulted when
+        /// the page does not have the key.
+        /// </summary>
+        private object FindResource(string key)
+        {
+            object resource;
+            if (Resources.TryGetValue(key, out resource))
+            {
+                return resource;
+            }
+            var application = Application.Current;
+            if (application != null && application.Resources != null && application.Resources.TryGetValue(key, out resource))
+            {
+                return resource;
+            }
+            throw new ArgumentException($"StaticResource not found for key {key}");
+        }
+
+        private static BindingBase CreateThemeColorBinding(string key)
+        {
+            var themeColor = new ThemeColorExtension { Key = key };
+            // ProvideValue gets null, so the extension must not need a service provider.
+            return ((IMarkupExtension<BindingBase>)themeColor).ProvideValue(null);
+        }
+
+        private static BindingBase CreateFadedColorBinding(string resourceKey, double alpha)
+        {
+            var color = new ColorExtension();
+            color.SetValue(ColorExtension.AlphaProperty, alpha);
+            // The faded color follows the resource's Value, so theme changes repaint the label.
+            // TryGetValue also searches the theme dictionaries merged from their files, which the
+            // indexer does not.
+            Application.Current.Resources.TryGetValue(resourceKey, out var themeColor);
+            color.SetBinding(ColorExtension.BaseColorProperty, new Binding("Value", source: themeColor));
+            return ((IMarkupExtension<BindingBase>)color).ProvideValue(null);
+        }
+
         #region Cleanup
 
         /// <summary>
@@ -209,6 +606,14 @@ namespace Gallelio.InspectR.UI.Pages
                 UpdateNavigationBehavior();
                 UpdateDrawerItemSelection();
             }
+        }
+
+        /// <summary>
+        /// A replaced item collection takes its selection marks from the current detail page.
+        /// </summary>
+        private void RefreshItems()
+        {
+            UpdateDrawerItemSelection();
         }
 
         private void UpdateDrawerItemSelection()

@@ -2,8 +2,6 @@ using System;
 using System.Net.Http.Headers;
 using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Utility;
-using Gallelio.InspectR.Utility.Collections;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,4 +1,4 @@
-using Acr.UserDialogs.Infrastructure;
+using Gallelio.InspectR.Utility;
 using Gallelio.InspectR.Extensions;
 using Gallelio.InspectR.IoC;
 using Gallelio.InspectR.Services;

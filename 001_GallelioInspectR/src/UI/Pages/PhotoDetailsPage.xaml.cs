@@ -15,7 +15,13 @@ using Gallelio.InspectR.Models.Realm;
 using Gallelio.InspectR.Models.Helper;
 using Gallelio.InspectR.Services;
 using Gallelio.InspectR.IoC;
-using Gallelio.InspectR.Services.API;
+using FFImageLoading.Forms;
+using Gallelio.InspectR.Effects;
+using Gallelio.InspectR.Extensions.Xaml;
+using Gallelio.InspectR.Utility.UI.Controls;
+using INameScope = Xamarin.Forms.Internals.INameScope;
+using NameScope = Xamarin.Forms.Internals.NameScope;
+using Application = Xamarin.Forms.Application;
 
 namespace Gallelio.InspectR.UI.Pages
 {
@@ -33,6 +39,10 @@ namespace Gallelio.InspectR.UI.Pages
         private bool shouldRefreshAgain;
 
         private IDisposable photosSubscription;
+
+        private PhotoDetailsPage Self;
+        private CarouselView Carousel;
+        private ListView LabelsList;
 
         public static readonly BindableProperty OrderProperty = BindableProperty.Create(nameof(Order), typeof(Order), typeof(PhotoDetailsPage), null, propertyChanged: OnOrderPropertyChanged);
 
@@ -166,7 +176,7 @@ namespace Gallelio.InspectR.UI.Pages
                         {
                             return p.Id == value.Id;
                         }
-                        catch (Realms.Exceptions.RealmException)
+                        catch (global::Realms.Exceptions.RealmException)
                         {
                             return false;
                         }
@@ -234,15 +244,26 @@ namespace Gallelio.InspectR.UI.Pages
                 Log.Activity(nameof(PhotoDetailsPage), $"User is deleting photo {photoToDelete.Id} ({photoToDelete.Label?.Name ?? "No Label"}) from order {Order.ConfirmationCode}");
                 await this.WithActivityMessageAsync("Deleting photo...", async () =>
                 {
+                    //Workaround the CarouselView bug that will crash if we don't do this before invoking a long running task.
+                    Carousel.IsVisible = false;
+
+                    // Resetting to 0 before the write keeps the carousel from pointing at an index
+                    // that no longer exists once the photo is removed from the collection.
+                    Carousel.Position = 0;
+
+                    PhotosRepo.Realm.Write(() =>
+                    {
+                        PhotosRepo.DeletePhoto(photoToDelete);
+                    });
                 });
 
                 // select next photo:
                 if (Order.Photos.Any())
                 {
-                    // If the deleted photo was last in Order.Photos, this index equals the new
-                    // count and will not be in range. Order.Photos is indexed in Realm order here,
-                    // while the carousel uses Sequence order.
-                    SelectedPhoto = Order.Photos[photoPosition];
+                    // If the deleted photo was last in Order.Photos, the photo before it is shown.
+                    // Order.Photos is indexed in Realm order here, while the carousel uses Sequence
+                    // order.
+                    SelectedPhoto = Order.Photos[Math.Min(photoPosition, Order.Photos.Count - 1)];
                     Carousel.IsVisible = true;
                 }
                 else
@@ -322,8 +343,8 @@ namespace Gallelio.InspectR.UI.Pages
             SelectableLabel selectedLabel = null;
             Labels.ForEach((label, index) =>
             {
-                label.IsSelected = label.IsValueLabel(SelectedPhoto?.Label);
-                if (label.IsSelected)
+                label.Selected = label.Value?.Id == SelectedPhoto?.Label?.Id;
+                if (label.Selected)
                     selectedLabel = label;
             });
 
@@ -355,7 +376,7 @@ namespace Gallelio.InspectR.UI.Pages
                 {
                     return photo.Id == currentPhoto.Id;
                 }
-                catch (Realms.Exceptions.RealmInvalidObjectException)
+                catch (global::Realms.Exceptions.RealmInvalidObjectException)
                 {
                     return false;
                 }
@@ -393,6 +414,341 @@ namespace Gallelio.InspectR.UI.Pages
             PhotosRepo.Realm.Write(() => PhotosRepo.ChangePhotoLabel(SelectedPhoto, label));
 
             RefreshSelectedLabel();
+        }
+
+        private void InitializeComponent()
+        {
+            Self = this;
+            Visual = VisualMarker.Material;
+            Title = "Photo Details";
+            Padding = new Thickness(0);
+
+            var titleView = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Padding = new Thickness(0)
+            };
+
+            var titleLabel = new Label
+            {
+                HorizontalOptions = LayoutOptions.StartAndExpand,
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
+            };
+            titleLabel.SetBinding(Label.TextProperty, new Binding("Title", source: Self));
+            titleLabel.SetBinding(Label.TextColorProperty, ThemeColor("ThemeNavigationBarTextPrimary"));
+            titleView.Children.Add(titleLabel);
+
+            var deleteButton = new IconButton
+            {
+                HorizontalOptions = LayoutOptions.End,
+                VerticalOptions = LayoutOptions.Center
+            };
+            deleteButton.SetBinding(VisualElement.IsVisibleProperty,
+                new Binding("SelectedPhoto.HasBeenUploaded", converter: (IValueConverter)GetResource("InvertConverter")) { FallbackValue = false });
+            deleteButton.Margin = new Thickness(0, 0, 20, 0);
+            deleteButton.SetValue(Tooltip.TooltipTextProperty, "Delete Photo");
+            deleteButton.Clicked += OnDeleteTapped;
+
+            var deleteIcon = new FontImageSource
+            {
+                FontFamily = (OnPlatform<string>)GetResource("MaterialIconFont"),
+                Glyph = "\uDB80\uDDB4"
+            };
+            deleteIcon.SetBinding(FontImageSource.ColorProperty, ThemeColor("ThemeNavigationBarTextPrimary"));
+            deleteIcon.Size = 24;
+            deleteButton.ImageSource = deleteIcon;
+            titleView.Children.Add(deleteButton);
+
+            NavigationPage.SetTitleView(this, titleView);
+
+            Resources.Add("LabelItemDataTemplate", new DataTemplate(LoadLabelItemTemplate));
+
+            var grid = new Grid();
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(2, GridUnitType.Star) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(3, GridUnitType.Star) });
+
+            Carousel = new CarouselView { StyleId = nameof(Carousel) };
+            Grid.SetRow(Carousel, 0);
+            Carousel.SetBinding(ItemsView.ItemsSourceProperty, "Photos");
+            Carousel.SetBinding(CarouselView.CurrentItemProperty, "SelectedPhoto");
+            Carousel.IsScrollAnimated = false;
+            Carousel.BackgroundColor = Color.Black;
+            Carousel.Loop = false;
+            Carousel.CurrentItemChanged += OnCarouselCurrentItemChanged;
+            Carousel.ItemTemplate = new DataTemplate(LoadPhotoItemTemplate);
+            grid.Children.Add(Carousel);
+
+            var uploadedNotice = new AbsoluteLayout();
+            Grid.SetRow(uploadedNotice, 1);
+            uploadedNotice.SetBinding(VisualElement.IsVisibleProperty,
+                new Binding("SelectedPhoto.HasBeenUploaded") { FallbackValue = false });
+            uploadedNotice.Padding = new Thickness(12);
+
+            var uploadedLabel = new Label
+            {
+                Text = "Photos which have already been uploaded may not be relabeled",
+                FontSize = 16,
+                HorizontalTextAlignment = TextAlignment.Center
+            };
+            AbsoluteLayout.SetLayoutBounds(uploadedLabel, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+            AbsoluteLayout.SetLayoutFlags(uploadedLabel, AbsoluteLayoutFlags.PositionProportional);
+            uploadedNotice.Children.Add(uploadedLabel);
+            grid.Children.Add(uploadedNotice);
+
+            var labelPanel = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                Padding = new Thickness(0),
+                Spacing = 0
+            };
+            Grid.SetRow(labelPanel, 1);
+            labelPanel.SetBinding(VisualElement.IsVisibleProperty,
+                new Binding("SelectedPhoto.HasBeenUploaded", converter: (IValueConverter)GetResource("InvertConverter")) { FallbackValue = false });
+
+            var searchLayout = new AbsoluteLayout { Padding = new Thickness(0) };
+
+            var searchEntry = new CustomBorderEntry
+            {
+                Margin = new Thickness(8, 0, 8, 0)
+            };
+            AbsoluteLayout.SetLayoutBounds(searchEntry, new Rectangle(0, 0.5, 1, AbsoluteLayout.AutoSize));
+            AbsoluteLayout.SetLayoutFlags(searchEntry, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
+            searchEntry.SetBinding(Entry.TextProperty, "LabelSearchText");
+            searchEntry.FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Entry));
+            searchEntry.Placeholder = "Search labels...";
+            searchEntry.SetBinding(Entry.PlaceholderColorProperty, ThemeColor("ThemeTextSecondary"));
+            searchEntry.SetBinding(Entry.TextColorProperty, ThemeColor("ThemeTextPrimary"));
+            searchEntry.Visual = VisualMarker.Default;
+            searchEntry.BackgroundColor = Color.Transparent;
+            searchEntry.SetValue(CustomBorderEntry.BorderColorProperty, Color.Transparent);
+            searchEntry.VerticalTextAlignment = TextAlignment.Center;
+            searchLayout.Children.Add(searchEntry);
+
+            var clearSearchButton = new IconButton
+            {
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+            AbsoluteLayout.SetLayoutBounds(clearSearchButton, new Rectangle(1, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+            AbsoluteLayout.SetLayoutFlags(clearSearchButton, AbsoluteLayoutFlags.PositionProportional);
+            clearSearchButton.SetValue(IconButton.IconProperty, "\uDB80\uDD56");
+            clearSearchButton.SetBinding(Button.TextColorProperty, ThemeColor("ThemeTextSecondary"));
+            clearSearchButton.SetValue(MaterialButton.RippleColorProperty, new Color(0, 0, 0, 0.2));
+            clearSearchButton.SetBinding(VisualElement.IsVisibleProperty,
+                new Binding("LabelSearchText", converter: (IValueConverter)GetResource("StringVisibilityConverter")));
+            clearSearchButton.Clicked += OnClearSearchButtonClicked;
+            searchLayout.Children.Add(clearSearchButton);
+
+            var searchUnderline = new Frame
+            {
+                CornerRadius = 0,
+                HasShadow = false,
+                BackgroundColor = (Color)GetResource("ThemeAccent")
+            };
+            AbsoluteLayout.SetLayoutBounds(searchUnderline, new Rectangle(0, 1, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(searchUnderline, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
+            searchLayout.Children.Add(searchUnderline);
+
+            labelPanel.Children.Add(searchLayout);
+
+            LabelsList = new ListView(ListViewCachingStrategy.RecycleElement)
+            {
+                StyleId = nameof(LabelsList),
+                RowHeight = 48
+            };
+            LabelsList.SetBinding(ListView.ItemsSourceProperty, "Labels");
+            LabelsList.ItemTemplate = (DataTemplate)GetResource("LabelItemDataTemplate");
+            labelPanel.Children.Add(LabelsList);
+
+            grid.Children.Add(labelPanel);
+
+            Content = grid;
+        }
+
+        /// <summary>
+        /// Looks in the page's own resources first, then the application's (with the theme
+        /// dictionaries merged from their files); a key in neither throws, so the label item
+        /// template must be added to Resources before the list asks for it.
+        /// </summary>
+        private object GetResource(string key)
+        {
+            if (Resources.TryGetValue(key, out var value) || Application.Current.Resources.TryGetValue(key, out value))
+                return value;
+            throw new KeyNotFoundException($"The resource '{key}' is not present in the dictionary.");
+        }
+
+        /// <summary>
+        /// Calls the markup extension with a null service provider, outside XAML.
+        /// </summary>
+        private static BindingBase ThemeColor(string key)
+        {
+            IMarkupExtension<BindingBase> extension = new ThemeColorExtension { Key = key };
+            return extension.ProvideValue(null);
+        }
+
+        /// <summary>
+        /// Builds one row by hand: a 48-high ripple frame that turns to the theme accent when
+        /// the item is Selected.
+        /// </summary>
+        private object LoadLabelItemTemplate()
+        {
+            var cell = new ViewCell();
+            var nameScope = new NameScope();
+            NameScope.SetNameScope(cell, nameScope);
+
+            var frame = new RippleFrame
+            {
+                Padding = new Thickness(0),
+                CornerRadius = 0f,
+                HasShadow = false,
+                BackgroundColor = Color.Transparent,
+                HeightRequest = 48
+            };
+
+            var frameSelectedTrigger = new DataTrigger(typeof(RippleFrame))
+            {
+                Binding = new Binding("Selected"),
+                Value = "True"
+            };
+            var accentSetter = new Setter { Property = VisualElement.BackgroundColorProperty };
+            // The resource is looked up once when the template is loaded, not per item.
+            accentSetter.Value = GetResource("ThemeAccent");
+            frameSelectedTrigger.Setters.Add(accentSetter);
+            frame.Triggers.Add(frameSelectedTrigger);
+
+            var tapGesture = new TapGestureRecognizer();
+            // The source is the page, which is how a row inside the list reaches the page's
+            // LabelItemTappedCommand instead of the item's own binding context.
+            tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("LabelItemTappedCommand", source: Self));
+            // The whole bound item is passed to the command, not just its Value, so the
+            // command also receives the Selected flag.
+            tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            frame.GestureRecognizers.Add(tapGesture);
+
+            var layout = new StackLayout
+            {
+                Padding = new Thickness(8, 4, 8, 4),
+                Spacing = 0
+            };
+
+            var nameLabel = new Label();
+            // FallbackValue shows when Value.Name can't be resolved, for example a row whose
+            // Value is null, so an empty entry still reads as a label.
+            nameLabel.SetBinding(Label.TextProperty, new Binding("Value.Name") { FallbackValue = "No Label" });
+            nameLabel.SetBinding(Label.TextColorProperty, ThemeColor("ThemeTextPrimary"));
+            nameLabel.FontSize = 16;
+            nameLabel.FontAttributes = FontAttributes.Bold;
+            var nameSelectedTrigger = new DataTrigger(typeof(Label))
+            {
+                Binding = new Binding("Selected"),
+                Value = "True"
+            };
+            nameSelectedTrigger.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.White });
+            nameLabel.Triggers.Add(nameSelectedTrigger);
+            layout.Children.Add(nameLabel);
+
+            var groupLabel = new Label();
+            // The same null-Value row reads as the remove action, so the two fallbacks
+            // together describe that entry.
+            groupLabel.SetBinding(Label.TextProperty, new Binding("Value.GroupName") { FallbackValue = "Remove photo label" });
+            var secondaryColor = new ColorExtension();
+            // The secondary theme color is shown at half alpha, such as a full-strength gray
+            // drawn at 0.5 opacity.
+            secondaryColor.SetValue(ColorExtension.AlphaProperty, 0.5);
+            secondaryColor.SetBinding(ColorExtension.BaseColorProperty, new Binding("Value", source: GetResource("ThemeTextSecondary")));
+            var groupColor = ((IMarkupExtension<BindingBase>)secondaryColor).ProvideValue(null);
+            groupLabel.SetBinding(Label.TextColorProperty, groupColor);
+            groupLabel.FontSize = 12;
+            var groupSelectedTrigger = new DataTrigger(typeof(Label))
+            {
+                Binding = new Binding("Selected"),
+                Value = "True"
+            };
+            // Selected group text stays translucent white over the accent, keeping it weaker
+            // than the white name above it.
+            groupSelectedTrigger.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.FromHex("#88ffffff") });
+            groupLabel.Triggers.Add(groupSelectedTrigger);
+            layout.Children.Add(groupLabel);
+
+            frame.Content = layout;
+            cell.View = frame;
+            return cell;
+        }
+
+        /// <summary>
+        /// Builds one photo cell: a full image that opens on tap, an upload badge, and a
+        /// centred spinner.
+        /// </summary>
+        private object LoadPhotoItemTemplate()
+        {
+            var layout = new AbsoluteLayout();
+            var nameScope = new NameScope();
+            NameScope.SetNameScope(layout, nameScope);
+
+            var photoImageView = new CachedImage();
+            ((INameScope)nameScope).RegisterName("PhotoImageView", photoImageView);
+            // StyleId falls back to the registered name so platform automation can find the
+            // view.
+            if (photoImageView.StyleId == null)
+                photoImageView.StyleId = "PhotoImageView";
+            // With all flags set, 0, 0, 1, 1 makes the image fill the whole layout.
+            AbsoluteLayout.SetLayoutBounds(photoImageView, new Rectangle(0.0, 0.0, 1.0, 1.0));
+            AbsoluteLayout.SetLayoutFlags(photoImageView, AbsoluteLayoutFlags.All);
+            // The cache key factory must be set before Source is bound so the first load
+            // already uses the order photo key.
+            photoImageView.CacheKeyFactory = (ICacheKeyFactory)GetResource("OrderPhotoCacheKeyFactory");
+            var cacheTypeConverter = (IValueConverter)GetResource("PhotoCacheTypeConverter");
+            // The cache type is derived from the upload flag, so a photo's caching can change
+            // once it is uploaded without rebuilding the template.
+            photoImageView.SetBinding(CachedImage.CacheTypeProperty, new Binding("HasBeenUploaded", converter: cacheTypeConverter));
+            var imageSourceConverter = (IValueConverter)GetResource("ImageSourceConverter");
+            photoImageView.SetBinding(CachedImage.SourceProperty, new Binding("ImageSource", converter: imageSourceConverter));
+            photoImageView.Aspect = Aspect.AspectFit;
+
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            // The command lives on the page rather than on the photo, so the source is the
+            // page, while the parameter below stays the photo binding context.
+            tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ImageTappedCommand", source: Self));
+            tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            photoImageView.GestureRecognizers.Add(tapGestureRecognizer);
+            layout.Children.Add(photoImageView);
+
+            var uploadedFrame = new Frame
+            {
+                Padding = new Thickness(2),
+                CornerRadius = 16f,
+                HasShadow = false
+            };
+            // Width and height of -1 let the badge size itself to its content, and with no
+            // flags the 12 offsets are absolute device-independent units from the top-left
+            // corner.
+            AbsoluteLayout.SetLayoutBounds(uploadedFrame, new Rectangle(12.0, 12.0, -1.0, -1.0));
+            AbsoluteLayout.SetLayoutFlags(uploadedFrame, AbsoluteLayoutFlags.None);
+            uploadedFrame.SetBinding(VisualElement.BackgroundColorProperty, ThemeColor("ThemeBackgroundPrimary"));
+            // The badge stays hidden until the photo has been uploaded.
+            uploadedFrame.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasBeenUploaded"));
+
+            var uploadedIcon = new Image();
+            var uploadedIconSource = new FontImageSource();
+            uploadedIconSource.FontFamily = (OnPlatform<string>)GetResource("MaterialIconFont");
+            uploadedIconSource.Glyph = "\udb80\udd60";
+            uploadedIconSource.Color = (Color)GetResource("ThemeAccent");
+            uploadedIconSource.Size = 30;
+            uploadedIcon.Source = uploadedIconSource;
+            uploadedFrame.Content = uploadedIcon;
+            layout.Children.Add(uploadedFrame);
+
+            var loadingIndicator = new ActivityIndicator();
+            // Only the position is proportional, so 0.5, 0.5 centres the spinner while it
+            // keeps its natural size.
+            AbsoluteLayout.SetLayoutBounds(loadingIndicator, new Rectangle(0.5, 0.5, -1.0, -1.0));
+            AbsoluteLayout.SetLayoutFlags(loadingIndicator, AbsoluteLayoutFlags.PositionProportional);
+            loadingIndicator.Color = (Color)GetResource("ThemeAccent");
+            // The spinner follows the image view's own loading state, not the photo data, so
+            // it runs while CachedImage fetches or decodes and stops once the image is shown.
+            loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, new Binding("IsLoading", source: photoImageView));
+            layout.Children.Add(loadingIndicator);
+            return layout;
         }
     }
 }

@@ -24,13 +24,15 @@ using Xamarin.Forms.Xaml;
 
 namespace Gallelio.InspectR.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    // The XAML builds Thickness values from x:Static arguments, which only the runtime loader
+    // can construct, so this page is not compiled ahead.
+    [XamlCompilation(XamlCompilationOptions.Skip)]
     public partial class PhotosPage : ContentPage, IPushedPopped
     {
         public const double PhotoWidth = 120;
         public const double PhotoHeight = 120;
         const double PhotoHeightWithLabel = 152;
-        const double MinPhotoSpacing = 12;
+        public const double MinPhotoSpacing = 12;
         const double MinColumnWidth = 132;
 
         bool hasAppeared = false;
@@ -43,6 +45,53 @@ namespace Gallelio.InspectR.UI.Pages
         IDisposable photosSubscription = null;
         int photoSpacing;
 
+        /// <summary>
+        /// Order the page shows photos for; defaults to null until bound. TwoWay lets a change made
+        /// through the page flow back to the binding source.
+        /// </summary>
+        public static readonly BindableProperty OrderProperty =
+            BindableProperty.Create(
+                "Order",
+                typeof(Order), // Type of the property
+                typeof(PhotosPage), // Type of the page
+                null, // This is the default value
+                BindingMode.TwoWay
+            );
+
+        /// <summary>
+        /// Photo list shown on the page. Each assignment, including null, runs
+        /// PhotosPropertyChanged, so the displayed list follows this property.
+        /// </summary>
+        public static readonly BindableProperty PhotosProperty =
+            BindableProperty.Create(
+                "Photos",
+                typeof(IEnumerable<OrderPhoto>), // Type of the property
+                typeof(PhotosPage), // Type of the page
+                null, // This is the default value
+                BindingMode.TwoWay,
+                propertyChanged: PhotosPropertyChanged
+            );
+
+        public static readonly BindableProperty ShowPhotoLabelNamesProperty =
+            BindableProperty.Create(
+                "ShowPhotoLabelNames",
+                typeof(bool), // Type of the property
+                typeof(PhotosPage), // Type of the page
+                true, // This is the default value
+                BindingMode.TwoWay
+            );
+
+        /// <summary>
+        /// Optional label limit; null, the default, applies no label restriction.
+        /// </summary>
+        public static readonly BindableProperty ForLabelProperty =
+            BindableProperty.Create(
+                "ForLabel",
+                typeof(PhotoLabel), // Type of the property
+                typeof(PhotosPage), // Type of the page
+                null, // This is the default value
+                BindingMode.TwoWay
+            );
 
         public PhotosPage()
         {
@@ -332,7 +381,7 @@ namespace Gallelio.InspectR.UI.Pages
                 {
                     return p.Id;
                 }
-                catch (Realms.Exceptions.RealmInvalidObjectException)
+                catch (global::Realms.Exceptions.RealmInvalidObjectException)
                 {
                     return -1; // The object has been deleted
                 }
@@ -401,7 +450,7 @@ namespace Gallelio.InspectR.UI.Pages
                     CacheType = FFImageLoading.Cache.CacheType.Memory,
                     Aspect = Aspect.AspectFill,
                     DownsampleToViewSize = true,
-                    Source = ImageSourceConverter.ConvertImageSource(firstPhoto.ThumbImageSource),
+                    Source = (ImageSource)Converters.ImageSourceConverter.ConvertImageSource(firstPhoto.ThumbImageSource),
                 };
                 OnboardingSampleImageFrame.Content = image;
             }

@@ -60,5 +60,13 @@ namespace Gallelio.InspectR.UI.Pages
 				IsBusy = false;
 			}, false);
 		}
+
+		/// <summary>
+		/// The page is shown modally, so the close button pops it off the modal stack.
+		/// </summary>
+		private void OnCancelClicked(object sender, EventArgs e)
+		{
+			AsyncHelper.SafeAsyncVoid(() => Navigation.PopModalAsync(), false);
+		}
 	}
 }

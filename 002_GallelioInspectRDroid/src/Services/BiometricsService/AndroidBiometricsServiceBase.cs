@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Gallelio.InspectR.Models.Api.Requests.Auth;
 using Gallelio.InspectR.Models.Api.Responses.Auth;
-using Gallelio.InspectR.Models.Exceptions;
+using Gallelio.InspectR.Exceptions;
 using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Services.Api;
 using Gallelio.InspectR.Services.Biometrics;

@@ -5,6 +5,8 @@ using Gallelio.InspectR.Utility.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomBorderEditor), typeof(Gallelio.InspectR.Droid.UI.Renderers.CustomBorderEditorRenderer))]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers
 {
     public class CustomBorderEditorRenderer : EditorRenderer

@@ -5,6 +5,8 @@ using Gallelio.InspectR.Utility.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomBorderEntry), typeof(Gallelio.InspectR.Droid.UI.Renderers.CustomBorderEntryRenderer))]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers
 {
     public class CustomBorderEntryRenderer : EntryRenderer

@@ -9,6 +9,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Material.Android;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomBorderEntry), typeof(Gallelio.InspectR.Droid.UI.Renderers.CustomBorderMaterialEntryRenderer), new[] { typeof(VisualMarker.MaterialVisual) })]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers
 {
     public class CustomBorderMaterialEntryRenderer : MaterialEntryRenderer

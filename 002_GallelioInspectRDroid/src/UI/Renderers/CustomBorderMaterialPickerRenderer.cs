@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Material.Android;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomBorderPicker), typeof(Gallelio.InspectR.Droid.UI.Renderers.CustomBorderMaterialPickerRenderer), new[] { typeof(VisualMarker.MaterialVisual) })]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers
 {
     public class CustomBorderMaterialPickerRenderer : MaterialPickerRenderer

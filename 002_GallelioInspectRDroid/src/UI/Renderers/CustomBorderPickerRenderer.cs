@@ -5,6 +5,8 @@ using Gallelio.InspectR.Utility.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomBorderPicker), typeof(Gallelio.InspectR.Droid.UI.Renderers.CustomBorderPickerRenderer))]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers
 {
     public class CustomBorderPickerRenderer : PickerRenderer

@@ -12,6 +12,8 @@ using AView = Android.Views.View;
 using Button = Xamarin.Forms.Button;
 using Color = Xamarin.Forms.Color;
 
+[assembly: ExportRenderer(typeof(MaterialButton), typeof(Gallelio.InspectR.Droid.UI.Renderers.CustomMaterialButtonRenderer))]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers
 {
     ///<inheritdoc />
@@ -66,13 +68,13 @@ namespace Gallelio.InspectR.Droid.UI.Renderers
                 UpdateShadow();
 
             if (e.PropertyName == Button.TextColorProperty.PropertyName ||
-                e.PropertyName == IsEnabledProperty.PropertyName)
+                e.PropertyName == VisualElement.IsEnabledProperty.PropertyName)
                 UpdateForeground();
 
             if (e.PropertyName == Button.CornerRadiusProperty.PropertyName ||
                 e.PropertyName == MaterialButton.RippleColorProperty.PropertyName ||
                 e.PropertyName == MaterialButton.IsCircularProperty.PropertyName ||
-                e.PropertyName == BackgroundColorProperty.PropertyName)
+                e.PropertyName == VisualElement.BackgroundColorProperty.PropertyName)
                 UpdateBackground();
         }
 

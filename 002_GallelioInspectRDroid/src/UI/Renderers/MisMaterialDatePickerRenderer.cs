@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Material.Android;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(DatePicker), typeof(Gallelio.InspectR.Droid.UI.Renderers.MisMaterialDatePickerRenderer), new[] { typeof(VisualMarker.MaterialVisual) })]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers {
     /// <inheritdoc />
     public class MisMaterialDatePickerRenderer : MaterialDatePickerRenderer {

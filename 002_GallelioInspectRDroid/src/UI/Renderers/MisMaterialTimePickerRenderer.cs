@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Material.Android;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(TimePicker), typeof(Gallelio.InspectR.Droid.UI.Renderers.MisMaterialTimePickerRenderer), new[] { typeof(VisualMarker.MaterialVisual) })]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers {
     /// <inheritdoc />
     public class MisMaterialTimePickerRenderer : MaterialTimePickerRenderer {

@@ -10,6 +10,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.FastRenderers;
 
+[assembly: ExportRenderer(typeof(RippleFrame), typeof(Gallelio.InspectR.Droid.UI.Renderers.RippleFrameRenderer))]
+
 namespace Gallelio.InspectR.Droid.UI.Renderers {
     /// <inheritdoc />
     public class RippleFrameRenderer : Xamarin.Forms.Platform.Android.FastRenderers.FrameRenderer {

@@ -3,6 +3,21 @@ using Gallelio.InspectR.Services.Abstract;
 
 namespace Gallelio.InspectR.Utility.Mapper.Fluent
 {
+    public class MapperConverterBuilder
+    {
+        protected readonly MapperConfigBuilder parent;
+
+        /// <summary>
+        /// Protected, so only derived builders create one, and they must assign Converter.
+        /// </summary>
+        protected MapperConverterBuilder(MapperConfigBuilder parent)
+        {
+            this.parent = parent;
+        }
+
+        public Func<IMapper, object, object> Converter { get; protected set; }
+    }
+
     /// <summary>
     /// Typed step that stores a conversion as an untyped delegate for MapperConfig.
     /// </summary>

@@ -3,6 +3,22 @@ using Gallelio.InspectR.Services.Abstract;
 
 namespace Gallelio.InspectR.Utility.Mapper.Fluent
 {
+    public class MapperMapBuilder
+    {
+        protected readonly MapperConfigBuilder parent;
+
+        public MapperMapBuilder(MapperConfigBuilder parent)
+        {
+            this.parent = parent;
+        }
+
+        /// <summary>
+        /// Stays null unless a derived builder assigns it, because this class never sets it.
+        /// </summary>
+        public Action<IMapper, object, object> Transformer { get; protected set; }
+
+    }
+
     /// <summary>
     /// Typed step for one mapping pair; it also forwards Map, Convert and Build, so Using can be
     /// skipped.

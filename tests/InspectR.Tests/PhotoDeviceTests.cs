@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Gallelio.InspectR.Extensions;
+using Gallelio.InspectR.Utility;
+using Plugin.Media;
+using Plugin.Media.Abstractions;
+using SkiaSharp;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace InspectR.Tests
+{
+    /// <summary>The device folder is set through the environment, so these run alone.</summary>
+    [CollectionDefinition("Device", DisableParallelization = true)]
+    public class DeviceCollection
+    {
+    }
+
+    [Collection("Device")]
+    public class PhotoDeviceTests
+    {
+        /// <summary>A picture in the device folder's camera/ is taken once, with the fix of location.txt, and stored shrunk.</summary>
+        [Fact]
+        public async Task PhotoIsTakenFromTheDeviceFolderWithItsLocation()
+        {
+            var device = Directory.CreateTempSubdirectory().FullName;
+            var before = Environment.GetEnvironmentVariable("INSPECTR_DEVICE_DIR");
+            Environment.SetEnvironmentVariable("INSPECTR_DEVICE_DIR", device);
+            MediaFile photo = null;
+            try
+            {
+                using (var bitmap = new SKBitmap(3000, 2000))
+                using (var file = File.Create(Path.Combine(Directory.CreateDirectory(Path.Combine(device, "camera")).FullName, "shot.jpg")))
+                    bitmap.Encode(file, SKEncodedImageFormat.Jpeg, 90);
+                File.WriteAllText(Path.Combine(device, "location.txt"), "48.7525 -122.5");
+
+                var location = await Geolocation.GetLocationAsync(new GeolocationRequest());
+                photo = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { Name = "A1_Front", Location = location.ToMediaLocation() });
+                await using var taken = photo.GetStream();
+                await using var located = await ImageUtility.InjectLocationAsync(taken, location);
+                await using var stored = await ImageUtility.ResizeAndOrientImageAsync(located, 1600, 100);
+
+                using var image = SKBitmap.Decode(stored);
+                Assert.Equal((2400, 1600), (image.Width, image.Height));
+                Assert.Equal(-122.5, location.ToMediaLocation().Longitude);
+                Assert.Null(await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { Name = "A1_Front" }));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("INSPECTR_DEVICE_DIR", before);
+                if (photo != null)
+                    File.Delete(photo.Path);
+            }
+        }
+    }
+}
