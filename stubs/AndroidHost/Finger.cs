@@ -20,6 +20,8 @@ namespace AndroidHost
         {
             bool matches(string s) => string.Equals(s, target, StringComparison.OrdinalIgnoreCase);
             return ScreenText.BarItems(page).Where(item => item == ScreenText.MenuButton ? matches("Menu") : matches(((ToolbarItem)item).Text))
+                // A switch has no text of its own: the eye finds it by the text in its row.
+                .Concat(ScreenText.Visible(page).Where(e => e is Switch && e.Parent is Layout row && ScreenText.Visible(row).Any(l => matches(ScreenText.TextOf(l)))))
                 .Concat(ScreenText.Visible(page).Where(e => matches(e.StyleId) || matches(e.AutomationId) || matches(ScreenText.TextOf(e))));
         }
 
@@ -113,7 +115,7 @@ namespace AndroidHost
         public static string Type(Page page, string target, string text)
         {
             bool matches(string s) => string.Equals(s, target, StringComparison.OrdinalIgnoreCase);
-            Element field = ScreenText.Visible(page).FirstOrDefault(e => (e is InputView || e is EntryCell)
+            Element field = ScreenText.Visible(page).FirstOrDefault(e => (e is InputView || e is EntryCell || e is Picker)
                 && (matches(e.StyleId) || matches(e.AutomationId) || matches(ScreenText.TextOf(e))));
             switch (field)
             {
@@ -129,6 +131,13 @@ namespace AndroidHost
                     ((InputMethodManager)FormsScreen.Context.GetSystemService(Context.InputMethodService)).ShowSoftInput(view, ShowFlags.Implicit);
                     input.Text = input.MaxLength >= 0 && text.Length > input.MaxLength ? text.Substring(0, input.MaxLength) : text;
                     return null;
+                // A picker's list dialog: the item touched is chosen.
+                case Picker picker:
+                    int index = picker.Items.IndexOf(text);
+                    if (index < 0)
+                        return $"no item '{text}' in '{target}' ({string.Join(", ", picker.Items)})";
+                    picker.SelectedIndex = index;
+                    return null;
                 default:
                     ((EntryCell)field).Text = text;
                     return null;
@@ -139,7 +148,8 @@ namespace AndroidHost
         /// gets a long click on its native view.</summary>
         public static string LongPress(Page page, string target)
         {
-            bool reacts(Element e) => e.Effects.Any(effect => effect.ResolveId?.EndsWith("LongPressEffect") == true);
+            // A routing effect (as the XAML adds it) has no resolve id of its own: its class names it.
+            bool reacts(Element e) => e.Effects.Any(effect => (effect.ResolveId ?? effect.GetType().Name).EndsWith("LongPressEffect"));
             VisualElement pressed = Find(page, target)
                 .Select(found => Receiver(found, e => ScreenText.Visible(e).Any(reacts)))
                 .Where(holder => holder != null)

@@ -114,7 +114,8 @@ namespace AndroidHost
                 case "longpress":
                     return OnMain(() => Finger.LongPress(FormsScreen.PageOnTop, rest));
                 case "type":
-                    string[] field = rest.Split(new[] { ' ' }, 2);
+                    // A field named by a text with spaces is given in quotes: type "MAPS Username" inspector1
+                    string[] field = rest.StartsWith("\"") ? rest.Substring(1).Split(new[] { "\" ", "\"" }, 2, StringSplitOptions.None) : rest.Split(new[] { ' ' }, 2);
                     return OnMain(() => Finger.Type(FormsScreen.PageOnTop, field[0], field.Length > 1 ? field[1] : ""));
                 case "answer":
                     return OnMain(() => Finger.Answer(rest));

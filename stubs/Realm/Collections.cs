@@ -132,7 +132,7 @@ namespace Realms
     {
         /// <summary>
         /// The callback runs after each commit that adds, removes, moves or changes an item of the list, on the
-        /// subscribing thread. Dispose the token to stop.
+        /// subscribing thread, once the commit is done. Dispose the token to stop.
         /// </summary>
         public static IDisposable SubscribeForNotifications<T>(this IList<T> list, NotificationCallbackDelegate<T> callback) =>
             Notifications.Subscribe(() => list, callback);
@@ -215,7 +215,8 @@ namespace Realms
 
             private void Deliver(IRealmCollection<T> sender, ChangeSet changes, Exception error)
             {
-                if (context == null || context == SynchronizationContext.Current)
+                // As Realm does, the callback runs later on the subscribing thread's loop, after the write is done.
+                if (context == null)
                     callback(sender, changes, error);
                 else
                     context.Post(_ => callback(sender, changes, error), null);

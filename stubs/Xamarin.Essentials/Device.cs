@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Essentials' device APIs: Connectivity and DeviceInfo read this machine; Geolocation reads
 // location.txt in the device folder; Clipboard is kept in memory; Map, HapticFeedback and AppInfo.ShowSettingsUI are
-// shown on the host's screen (one "[tag] text" line on Console.Out).
+// shown on the host's screen (one "[tag] text" line on Console.Out); no maps app when no_maps.txt is in the device folder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -79,8 +79,11 @@ namespace Xamarin.Essentials
 
     public static class Map
     {
+        /// <summary>Fails as Android does when no maps app is installed: no_maps.txt in the device folder.</summary>
         public static Task OpenAsync(Location location)
         {
+            if (File.Exists(DeviceFolder.Path("no_maps.txt")))
+                return Task.FromException(new FeatureNotSupportedException());
             Console.WriteLine(FormattableString.Invariant($"[map] opened at {location.Latitude} {location.Longitude}"));
             return Task.CompletedTask;
         }

@@ -106,10 +106,11 @@ namespace Gallelio.InspectR.Services
                 // Captured before navigation changes the stack, so the old pages can still be
                 // found and disposed after they are popped.
                 var pagesToDispose = currentPage.Navigation.NavigationStack.OfType<IDisposable>().ToList();
-                // Inserting the login page beneath the current root and popping to root makes it
-                // the only page left on the stack.
-                currentPage.Navigation.InsertPageBefore(Dependency.Inject<LoginPage>(), currentPage.Navigation.NavigationStack.First());
-                await currentPage.Navigation.PopToRootAsync(true);
+                // Inserting the login page beneath the app's root (not the flyout's detail stack)
+                // and popping to root makes it the only page left on the stack.
+                var navigation = Application.Current.MainPage.Navigation;
+                navigation.InsertPageBefore(Dependency.Inject<LoginPage>(), navigation.NavigationStack.First());
+                await navigation.PopToRootAsync(true);
 
                 // Disposed only after the pop completes, so no page is disposed while still
                 // displayed.

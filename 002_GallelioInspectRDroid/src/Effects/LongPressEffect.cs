@@ -62,7 +62,7 @@ namespace Gallelio.InspectR.Droid.Effects
             gestureListener = new LongPressGestureListener(OnViewLongClicked);
             // The detector receives every touch and calls the listener's OnLongPress after a held
             // press.
-            longPressGestureDetector = new GestureDetector(XamarinEssentials.Platform.AppContext, gestureListener);
+            longPressGestureDetector = new GestureDetector((Context)XamarinEssentials.Platform.AppContext, gestureListener);
             attachedView.Touch += OnViewTouch;
 
         }

@@ -141,7 +141,8 @@ namespace Gallelio.InspectR.UI.Pages
             InitializeComponent();
         }
 
-        ~OrdersPage() => Dispose();
+        // Only the subscription: the rest of Dispose raises binding events, which must not run on the finalizer thread.
+        ~OrdersPage() => ordersSubscription?.Dispose();
         #endregion
 
         #region IDisposable

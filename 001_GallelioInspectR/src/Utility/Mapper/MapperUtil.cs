@@ -21,6 +21,7 @@ namespace Gallelio.InspectR.Utility.Mapper
                     order.ConfirmationCode = apiOrder.Id;
                     order.InsuredPhoneNumber = apiOrder.PhoneNumber;
                     order.InsuredPhoneNumber2 = apiOrder.PhoneNumber2;
+                    order.AgentPhoneNumber = apiOrder.Agent?.PhoneNumber;
 
                     // Keys are built from the order the labels belong to, so this loop runs over
                     // the labels already on the destination order.

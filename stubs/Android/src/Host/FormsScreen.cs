@@ -2,7 +2,6 @@
 // Disappearing as their views come and go, a renderer with its effects for each element) and the alert dialogs
 // open over them. stubs/AndroidHost prints it and works it with a finger.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -31,9 +30,10 @@ namespace Xamarin.Forms.Platform.Android
         public static IReadOnlyList<ScreenDialog> Dialogs => dialogs;
 
         /// <summary>The elements the screen shows under an element: its children, a list's cells, a cell's view, the
-        /// views an items view makes for its items. Pages inside it are shown on their own.</summary>
+        /// views an items view makes for its items, a page's title view in the navigation bar. Pages inside it are shown on their own.</summary>
         public static IEnumerable<Element> ChildrenOf(Element element) => element switch
         {
+            ContentPage page when NavigationPage.GetTitleView(page) is View titleView => new Element[] { titleView }.Concat(((IElementController)page).LogicalChildren),
             ListView list => ((ITemplatedItemsView<Cell>)list).TemplatedItems,
             TableView table => table.Root.SelectMany(section => section),
             ViewCell cell => new Element[] { cell.View },
