@@ -101,6 +101,8 @@ namespace AndroidHost
             string verb = words.FirstOrDefault()?.ToLowerInvariant(), rest = words.Length > 1 ? words[1] : "";
             lock (outputLock)
                 outputMark = output.Length;
+            // A touch lands once the running animations (a dialog sliding in) have ended, as Espresso waits for them.
+            SpinWait.SpinUntil(() => !Xamarin.Forms.Forms.Animating, TimeSpan.FromSeconds(2));
             switch (verb)
             {
                 case null:

@@ -65,7 +65,8 @@ namespace AndroidHost
         public static string TextOf(Element element) => element switch
         {
             Label label => label.FormattedText?.ToString() ?? label.Text,
-            Button button => button.Text,
+            // A button drawn as an icon alone reads as its glyph.
+            Button button => string.IsNullOrEmpty(button.Text) && button.ImageSource is FontImageSource icon ? icon.Glyph : button.Text,
             Entry entry => entry.Placeholder,
             Editor editor => editor.Placeholder,
             SearchBar searchBar => searchBar.Placeholder,

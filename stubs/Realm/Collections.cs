@@ -179,6 +179,7 @@ namespace Realms
             private readonly NotificationCallbackDelegate<T> callback;
             private readonly SynchronizationContext context = SynchronizationContext.Current;
             private T[] last;
+            private bool disposed;
 
             public Subscription(Func<IEnumerable<T>> source, NotificationCallbackDelegate<T> callback)
             {
@@ -215,15 +216,17 @@ namespace Realms
 
             private void Deliver(IRealmCollection<T> sender, ChangeSet changes, Exception error)
             {
-                // As Realm does, the callback runs later on the subscribing thread's loop, after the write is done.
+                // As Realm does, the callback runs later on the subscribing thread's loop, after the write is done, unless the token is
+                // disposed by then.
                 if (context == null)
                     callback(sender, changes, error);
                 else
-                    context.Post(_ => callback(sender, changes, error), null);
+                    context.Post(_ => { if (!disposed) callback(sender, changes, error); }, null);
             }
 
             public void Dispose()
             {
+                disposed = true;
                 lock (Subscriptions)
                     Subscriptions.Remove(this);
             }

@@ -150,6 +150,8 @@ namespace Realms
         private readonly Dictionary<RealmObject, Dictionary<string, object>> before;
         internal readonly List<RealmObject> Added = new List<RealmObject>();
         internal readonly List<RealmObject> Removed = new List<RealmObject>();
+        /// <summary>Objects that Add(update) made into another object of a stored row, with their values at that moment.</summary>
+        internal readonly Dictionary<RealmObject, Dictionary<string, object>> AddedAliases = new Dictionary<RealmObject, Dictionary<string, object>>();
         private bool done;
 
         internal Transaction(Realm realm)
@@ -209,8 +211,9 @@ namespace Realms
         /// <summary>
         /// Plain models keep their values in each object, so the objects of one row are brought together: a
         /// value written through another object of the row goes to the row, then the row's values to all of them.
+        /// An object made part of the row in this write is compared with its values of that moment.
         /// </summary>
-        private static void SyncAliases(RealmObject row, Dictionary<string, object> snapshot)
+        private void SyncAliases(RealmObject row, Dictionary<string, object> snapshot)
         {
             var aliases = row.Accessors().Skip(1).ToList();
             var scalars = ObjectSchema.For(row.GetType()).Scalars;
@@ -219,7 +222,8 @@ namespace Realms
                 foreach (var alias in aliases)
                 {
                     var value = property.GetValue(alias);
-                    if (snapshot != null && !Equals(value, snapshot[property.Name]) && Equals(property.GetValue(row), snapshot[property.Name]))
+                    var start = snapshot != null && AddedAliases.TryGetValue(alias, out var added) ? added : snapshot;
+                    if (start != null && !Equals(value, start[property.Name]) && Equals(property.GetValue(row), start[property.Name]))
                         property.SetValue(row, value);
                 }
                 foreach (var alias in aliases)

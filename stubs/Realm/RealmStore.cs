@@ -117,6 +117,8 @@ namespace Realms
                 if (existing != null && property != schema.PrimaryKey)
                     property.SetValue(existing, value);
             }
+            if (existing != null)
+                Current.AddedAliases[obj] = Snapshot(obj);
             foreach (var (name, field, itemType) in schema.Lists)
             {
                 var items = (IList)field.GetValue(obj);

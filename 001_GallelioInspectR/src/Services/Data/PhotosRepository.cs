@@ -300,7 +300,7 @@ namespace Gallelio.InspectR.Services.Data
 
             using (await PhotosLock.LockAsync())
             {
-                if (File.Exists(fullPhotoFilePath))
+                while (File.Exists(fullPhotoFilePath))
                 {
                     // Rename if this file already exists
                     fullPhotoFilePath = Regex.Replace(fullPhotoFilePath, @"(?<Sequence>-\d+)?(?<Extension>\.jpg)$",
@@ -318,6 +318,7 @@ namespace Gallelio.InspectR.Services.Data
                             return $"-2{extension}";
                         },
                         RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
+                    photoFilePath = Path.Combine(localPhoto.OrderCode, Path.GetFileName(fullPhotoFilePath));
                 }
             }
 

@@ -3,23 +3,24 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Gallelio.InspectR.IoC;
 using Realms;
 
 namespace Gallelio.InspectR.Services.Data
 {
     /// <summary>
     /// A repository whose objects come from the server. The store is synchronized once per run of
-    /// the app, and again whenever SynchronizeAsync is called.
+    /// the app and signed-in user, and again whenever SynchronizeAsync is called.
     /// </summary>
     public abstract class RemoteRepositoryBase<T, TKey> : RepositoryBase<T, TKey> where T : RealmObject
     {
-        // Static, so every repository instance of this type shares it.
-        private static bool synchronized;
+        // Static, so every repository instance of this type shares it: the user whose objects are stored.
+        private static string synchronizedFor;
 
         private static readonly PropertyInfo PrimaryKey = typeof(T).GetProperties()
             .Single(property => property.IsDefined(typeof(PrimaryKeyAttribute)));
 
-        public bool NeedsUpdate => !synchronized;
+        public bool NeedsUpdate => synchronizedFor != Dependency.For<AuthStorage>().LastSignedInUsername;
 
         /// <summary>
         /// Stores every object the server returns, then removes the stored objects it no longer
@@ -27,6 +28,7 @@ namespace Gallelio.InspectR.Services.Data
         /// </summary>
         public async Task SynchronizeAsync()
         {
+            var user = Dependency.For<AuthStorage>().LastSignedInUsername;
             var fetchedKeys = new HashSet<object>();
 
             await foreach (var item in FetchObjectsAsync())
@@ -47,7 +49,7 @@ namespace Gallelio.InspectR.Services.Data
                 }
             });
 
-            synchronized = true;
+            synchronizedFor = user;
         }
 
         public async Task UpdateIfNeededAsync()

@@ -17,6 +17,7 @@ using AView = Android.Views.View;
 [assembly: ExportRenderer(typeof(Picker), typeof(PickerRenderer))]
 [assembly: ExportRenderer(typeof(Frame), typeof(Xamarin.Forms.Platform.Android.FastRenderers.FrameRenderer))]
 [assembly: ExportRenderer(typeof(NavigationPage), typeof(Xamarin.Forms.Platform.Android.AppCompat.NavigationPageRenderer))]
+[assembly: ExportRenderer(typeof(ScrollView), typeof(ScrollViewRenderer))]
 
 namespace Xamarin.Forms
 {
@@ -239,6 +240,31 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>A text input takes the focus (and the keyboard) in its own view.</summary>
         protected override void OnElementChanged(ElementChangedEventArgs<VisualElement> e) => Focusable = e.NewElement is InputView;
+    }
+
+    /// <summary>Scrolls where ScrollToAsync asks, within its content, and tells the scroll view where it is.</summary>
+    public class ScrollViewRenderer : VisualElementRenderer<ScrollView>
+    {
+        public ScrollViewRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ScrollView> e)
+        {
+            if (e.OldElement != null)
+                e.OldElement.ScrollToRequested -= OnScrollToRequested;
+            if (e.NewElement != null)
+                e.NewElement.ScrollToRequested += OnScrollToRequested;
+        }
+
+        private void OnScrollToRequested(object sender, ScrollToRequestedEventArgs e)
+        {
+            var controller = (IScrollViewController)Element;
+            Point to = e.Mode == ScrollToMode.Element ? controller.GetScrollPositionForElement((VisualElement)e.Element, e.Position) : new Point(e.ScrollX, e.ScrollY);
+            controller.SetScrolledPosition(Math.Max(0, Math.Min(to.X, Element.ContentSize.Width - Element.Width)),
+                Math.Max(0, Math.Min(to.Y, Element.ContentSize.Height - Element.Height)));
+            controller.SendScrollFinished();
+        }
     }
 
     public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView>

@@ -23,6 +23,9 @@ namespace Xamarin.Forms
     {
         public static bool IsInitialized { get; private set; }
 
+        /// <summary>True while an animation runs (the ticker is on): the host's finger waits for it, as Espresso does.</summary>
+        public static bool Animating { get; private set; }
+
         public static void Init(Context activity, Bundle bundle)
         {
             Device.PlatformServices = new AndroidPlatformServices(new Handler(Looper.MainLooper));
@@ -30,6 +33,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             Ticker.SetDefault(null);
+            Animating = false;
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             DependencyService.Register<IDeserializer, PropertiesDeserializer>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
@@ -147,6 +151,7 @@ namespace Xamarin.Forms
             protected override void EnableTimer()
             {
                 int mine = ++generation;
+                Animating = true;
                 void frame()
                 {
                     if (mine != generation)
@@ -157,7 +162,11 @@ namespace Xamarin.Forms
                 handler.PostDelayed(frame, 16);
             }
 
-            protected override void DisableTimer() => generation++;
+            protected override void DisableTimer()
+            {
+                generation++;
+                Animating = false;
+            }
         }
 
         private sealed class AndroidDeviceInfo : DeviceInfo

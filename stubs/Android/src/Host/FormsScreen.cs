@@ -48,6 +48,12 @@ namespace Xamarin.Forms.Platform.Android
             shown = new List<Page>();
             PageOnTop = null;
             dialogs.Clear();
+            ((global::Android.App.Activity)activity).Window.DecorView.ViewTreeObserver.AddOnGlobalLayoutListener(new GlobalLayoutListener(() =>
+            {
+                if (Context == activity)
+                    foreach (Page page in shown)
+                        page.Layout(new Rectangle(Point.Zero, VisibleSize()));
+            }));
             Looper.MainLooper.AddIdleHandler(() =>
             {
                 Refresh();
@@ -73,12 +79,17 @@ namespace Xamarin.Forms.Platform.Android
             var pages = new List<Page>();
             Page top = Visit(Application.Current?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? Application.Current?.MainPage, pages);
             foreach (Page page in shown.Except(pages))
+            {
                 page.SendDisappearing();
+                // A page taken out of its navigation for good has its renderers disposed, which detaches their effects.
+                if (page.Parent == null)
+                    DetachRenderers(page);
+            }
             foreach (Page page in pages)
                 AttachRenderers(page);
             foreach (Page page in pages.Except(shown))
             {
-                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+                page.Layout(new Rectangle(Point.Zero, VisibleSize()));
                 page.SendAppearing();
             }
             shown = pages;
@@ -118,6 +129,38 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (Element child in ChildrenOf(element).ToList())
                 AttachRenderers(child);
+        }
+
+        /// <summary>The screen, less the keyboard when the app asks Android to resize its window above it (WindowSoftInputModeAdjust.Resize).</summary>
+        private static Size VisibleSize()
+        {
+            Size screen = Device.Info.ScaledScreenSize;
+            if (Application.Current == null || PlatformConfiguration.AndroidSpecific.Application.GetWindowSoftInputModeAdjust(Application.Current)
+                != PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Resize)
+                return screen;
+            var frame = new global::Android.Graphics.Rect();
+            ((global::Android.App.Activity)Context).Window.DecorView.GetWindowVisibleDisplayFrame(frame);
+            return new Size(screen.Width, Math.Min(screen.Height, (frame.Bottom - frame.Top) / Device.Info.ScalingFactor));
+        }
+
+        private sealed class GlobalLayoutListener : Java.Lang.Object, global::Android.Views.ViewTreeObserver.IOnGlobalLayoutListener
+        {
+            private readonly Action onGlobalLayout;
+
+            public GlobalLayoutListener(Action onGlobalLayout) => this.onGlobalLayout = onGlobalLayout;
+
+            public void OnGlobalLayout() => onGlobalLayout();
+        }
+
+        private static void DetachRenderers(Element element)
+        {
+            if (element is VisualElement visual && Platform.GetRenderer(visual) != null)
+            {
+                visual.EffectControlProvider = null;
+                Platform.SetRenderer(visual, null);
+            }
+            foreach (Element child in ChildrenOf(element).ToList())
+                DetachRenderers(child);
         }
 
         // As the Android adapter does: one view from the item template for each item, its binding context the item.
