@@ -222,26 +222,8 @@ namespace AndroidX.Biometric
 
 namespace AndroidX.Core.OS
 {
-    public sealed class CancellationSignal : Java.Lang.Object
+    public sealed class CancellationSignal : global::Android.OS.CancellationSignal
     {
-        private Action onCancel;
-
-        public bool IsCanceled { get; private set; }
-
-        public void Cancel()
-        {
-            if (IsCanceled)
-                return;
-            IsCanceled = true;
-            onCancel?.Invoke();
-        }
-
-        internal void SetOnCancel(Action action)
-        {
-            onCancel = action;
-            if (IsCanceled)
-                action();
-        }
     }
 }
 

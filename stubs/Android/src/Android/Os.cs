@@ -71,7 +71,7 @@ namespace Android.OS
     {
     }
 
-    public sealed class CancellationSignal : Java.Lang.Object
+    public class CancellationSignal : Java.Lang.Object
     {
         private Action onCancel;
 
