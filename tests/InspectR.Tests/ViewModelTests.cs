@@ -36,6 +36,7 @@ namespace InspectR.Tests
             model.AttemptDate = DateTime.Today.AddDays(1);
             Assert.False(model.AppointmentDateTimeValid);
             Assert.False(model.AttemptDateTimeValid);
+            Assert.False(model.IsValidOverall);
         }
     }
 }

@@ -373,8 +373,8 @@ namespace Gallelio.InspectR.ViewModels
             else PhoneNumberObtainedValid = true; // We'll say it's automatically good, as it won't be validated anyway.
 
             // Check that everything is OK!
-            IsValidOverall = AttemptTypeValid && NumberCalledValid && AttemptActionValid && AttemptOtherValid &&
-                AttemptResultValid && PhoneNumberObtainedValid;
+            IsValidOverall = AttemptDateTimeValid && AttemptTypeValid && NumberCalledValid && AttemptActionValid && AttemptOtherValid &&
+                AttemptResultValid && AppointmentDateTimeValid && PhoneNumberObtainedValid;
 
             isValidating = false;
 
