@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using AndroidHost;
 using ApiServer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -29,6 +30,26 @@ namespace InspectR.Tests
         {
             Server.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)Server).Dispose();
+        }
+    }
+
+    /// <summary>The steps the app tests share: a phone on its own data folder, and a sign-in.</summary>
+    public static class Phones
+    {
+        public static Phone StartPhone(string dataDirectory)
+        {
+            Environment.SetEnvironmentVariable("INSPECTR_DATA_DIR", dataDirectory);
+            return Phone.Start();
+        }
+
+        public static void SignIn(Phone phone, string user, string password, string enableBiometrics)
+        {
+            phone.WaitFor("#LoginButton");
+            phone.Run($"type Username {user}");
+            phone.Run($"type Password {password}");
+            phone.Run("tap LoginButton");
+            phone.WaitFor("Enable Biometrics");
+            phone.Run($"answer {enableBiometrics}");
         }
     }
 }

@@ -15,6 +15,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static InspectR.Tests.Phones;
 
 namespace InspectR.Tests
 {
@@ -45,16 +46,6 @@ namespace InspectR.Tests
         {
             before.TryAdd(name, Environment.GetEnvironmentVariable(name));
             Environment.SetEnvironmentVariable(name, value);
-        }
-
-        private static void SignIn(Phone phone, string user, string password, string enableBiometrics)
-        {
-            phone.WaitFor("#LoginButton");
-            phone.Run($"type Username {user}");
-            phone.Run($"type Password {password}");
-            phone.Run("tap LoginButton");
-            phone.WaitFor("Enable Biometrics");
-            phone.Run($"answer {enableBiometrics}");
         }
 
         private static IEnumerable<Element> Shown(Element element) =>

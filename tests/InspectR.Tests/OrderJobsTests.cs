@@ -13,6 +13,7 @@ using Gallelio.InspectR.Models.Realm;
 using Gallelio.InspectR.Services.Data;
 using Nito.AsyncEx;
 using Xunit;
+using static InspectR.Tests.Phones;
 
 namespace InspectR.Tests
 {
@@ -23,12 +24,6 @@ namespace InspectR.Tests
         private readonly ApiServerFixture server;
 
         public OrderJobsTests(ApiServerFixture server) => this.server = server;
-
-        private static Phone StartPhone(string dataDirectory)
-        {
-            Environment.SetEnvironmentVariable("INSPECTR_DATA_DIR", dataDirectory);
-            return Phone.Start();
-        }
 
         /// <summary>Signs inspector1 in on a new phone and waits for the synced list of their four orders.</summary>
         private static Phone SignedIn(string dataDirectory = null)

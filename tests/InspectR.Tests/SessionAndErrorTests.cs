@@ -9,6 +9,7 @@ using Gallelio.InspectR.IoC;
 using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Services.BackgroundTasks;
 using Xunit;
+using static InspectR.Tests.Phones;
 
 namespace InspectR.Tests
 {
@@ -18,12 +19,6 @@ namespace InspectR.Tests
         private readonly ApiServerFixture server;
 
         public SessionAndErrorTests(ApiServerFixture server) => this.server = server;
-
-        private static Phone StartPhone(string dataDirectory)
-        {
-            Environment.SetEnvironmentVariable("INSPECTR_DATA_DIR", dataDirectory);
-            return Phone.Start();
-        }
 
         [Fact]
         public async Task TheSessionIsKeptAliveWhileSignedInAndReadBackAfterARestart()

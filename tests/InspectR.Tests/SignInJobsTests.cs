@@ -7,6 +7,7 @@ using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Services.Api;
 using Microsoft.AspNetCore.Http;
 using Xunit;
+using static InspectR.Tests.Phones;
 
 namespace InspectR.Tests
 {
@@ -17,22 +18,6 @@ namespace InspectR.Tests
         private readonly ApiServerFixture server;
 
         public SignInJobsTests(ApiServerFixture server) => this.server = server;
-
-        private static Phone StartPhone(string dataDirectory)
-        {
-            Environment.SetEnvironmentVariable("INSPECTR_DATA_DIR", dataDirectory);
-            return Phone.Start();
-        }
-
-        private static void SignIn(Phone phone, string user, string password, string enableBiometrics)
-        {
-            phone.WaitFor("#LoginButton");
-            phone.Run($"type Username {user}");
-            phone.Run($"type Password {password}");
-            phone.Run("tap LoginButton");
-            phone.WaitFor("Enable Biometrics");
-            phone.Run($"answer {enableBiometrics}");
-        }
 
         [Fact]
         public async Task StartShowsTheMaintenanceNoticeElseSignsInWithTheSavedSession()
