@@ -1,5 +1,5 @@
 // Stands in for Acr.UserDialogs: the loading dialog (title and percent), shown on the host's screen as "[loading] ..."
-// lines while it is open; UserDialogs.Open holds the one on top for the host's `screen`. Also its Infrastructure.Log.
+// lines while it is open; UserDialogs.Open holds the one on top for the host's `screen`.
 using System;
 
 namespace Acr.UserDialogs
@@ -68,13 +68,5 @@ namespace Acr.UserDialogs
 
             public override string ToString() => percentComplete > 0 ? $"{title} ({percentComplete}%)" : title;
         }
-    }
-}
-
-namespace Acr.UserDialogs.Infrastructure
-{
-    public static class Log
-    {
-        public static void Error(string category, string msg) => Console.WriteLine($"[log] E/{category}: {msg}");
     }
 }

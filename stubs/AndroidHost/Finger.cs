@@ -34,10 +34,29 @@ namespace AndroidHost
             return null;
         }
 
+        /// <summary>Whether an element is drawn over another: below the layout holding both, its branch comes later and lies
+        /// over the other's area (both in an absolute layout, or in the same cell of a grid).</summary>
+        private static bool DrawnOver(Element over, Element under)
+        {
+            var underAndHolders = new List<Element>();
+            for (Element element = under; element != null; element = element.Parent)
+                underAndHolders.Add(element);
+            Element branch = over;
+            while (branch.Parent != null && !underAndHolders.Contains(branch.Parent))
+                branch = branch.Parent;
+            if (branch.Parent == null)
+                return false;
+            Element other = underAndHolders[underAndHolders.IndexOf(branch.Parent) - 1];
+            return branch.Parent is AbsoluteLayout
+                || branch.Parent is Grid && Grid.GetRow(branch) == Grid.GetRow(other) && Grid.GetColumn(branch) == Grid.GetColumn(other);
+        }
+
         public static string Tap(Page page, string target)
         {
             bool reacts(Element e) => ScreenText.IsTappable(e) || e is InputView;
-            object found = Find(page, target).FirstOrDefault(f => f == ScreenText.MenuButton || Receiver(f, reacts) != null);
+            List<object> reached = Find(page, target).Where(f => f == ScreenText.MenuButton || Receiver(f, reacts) != null).ToList();
+            // Of the same text shown twice, the one drawn over the other is the one the finger meets.
+            object found = reached.Aggregate((object)null, (first, next) => first == null || next is Element over && first is Element under && DrawnOver(over, under) ? next : first);
             if (found == ScreenText.MenuButton)
             {
                 ScreenText.FlyoutHolding(page).IsPresented = true;

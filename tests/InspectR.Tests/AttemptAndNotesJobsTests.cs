@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using AndroidHost;
 using Xamarin.Essentials;
 using Xunit;
+using static InspectR.Tests.Phones;
 
 namespace InspectR.Tests
 {
@@ -22,14 +23,8 @@ namespace InspectR.Tests
         {
             this.server = server;
             Environment.SetEnvironmentVariable("INSPECTR_DEVICE_DIR", device);
-            Environment.SetEnvironmentVariable("INSPECTR_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-            phone = Phone.Start();
-            phone.WaitFor("#LoginButton");
-            phone.Run("type Username inspector1");
-            phone.Run("type Password Welcome1!");
-            phone.Run("tap LoginButton");
-            phone.WaitFor("Enable Biometrics");
-            phone.Run("answer No");
+            phone = StartPhone(Directory.CreateTempSubdirectory().FullName);
+            SignIn(phone, "inspector1", "Welcome1!", "No");
             phone.WaitFor("P-000-1001");
             phone.Run("tap P-000-1001");
             phone.WaitFor("(555) 010-1001");
@@ -110,6 +105,11 @@ namespace InspectR.Tests
             Assert.Null(phone.Run($"longpress {notes}"));
             phone.WaitFor("[toast] Inspector notes copied to clipboard");
             Assert.Equal(notes, await Clipboard.GetTextAsync());
+
+            // The speed dial's action is drawn over the notes' header and takes the tap.
+            phone.Run("tap SpeedDialButton");
+            phone.Run("tap Inspector Notes");
+            phone.WaitFor($"CustomBorderEditor \"Inspector notes\" = {notes}");
         });
     }
 }

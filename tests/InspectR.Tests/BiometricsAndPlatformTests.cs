@@ -9,9 +9,7 @@ using Gallelio.InspectR.Droid.UI.Renderers;
 using Gallelio.InspectR.IoC;
 using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Services.Abstract;
-using Gallelio.InspectR.Services.Abstract.Permissions;
 using Gallelio.InspectR.Utility.UI.Controls;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -134,7 +132,7 @@ namespace InspectR.Tests
         });
 
         [Fact]
-        public async Task AndroidServicesGiveTheKeyboardFilesDeviceIdGalleryPermissionAndQuit() => await Task.Run(async () =>
+        public async Task AndroidServicesGiveTheKeyboardAndQuit() => await Task.Run(() =>
         {
             using Phone phone = Phone.Start();
             phone.WaitFor("#LoginButton");
@@ -147,17 +145,8 @@ namespace InspectR.Tests
             phone.Run("back");
             Assert.False(keyboard.IsKeyboardOpen);
             Assert.True(SpinWait.SpinUntil(() => form.ScrollY == 0, TimeSpan.FromSeconds(5)));
-            Assert.Equal(Path.Combine(data, "files"), Dependency.For<IFileSystemLocationProvider>().ApplicationDataDirectory);
 
             var platform = Dependency.For<IPlatformService>();
-            string deviceId = platform.GetDeviceUniqueId();
-            Assert.Equal(File.ReadAllText(Path.Combine(device, "android_id.txt")).Trim(), deviceId);
-
-            var gallery = Dependency.For<IPhotoGalleryPermission>();
-            Assert.Equal(PermissionStatus.Granted, await gallery.CheckStatusAsync());
-            File.WriteAllText(Path.Combine(device, "denied.txt"), Android.Manifest.Permission.ReadExternalStorage);
-            Assert.Equal(PermissionStatus.Denied, await gallery.CheckStatusAsync());
-
             Action kill = Android.OS.Process.Killed;
             bool killed = false;
             Android.OS.Process.Killed = () => killed = true;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
+using Gallelio.InspectR.Exceptions;
 using Gallelio.InspectR.IoC;
 using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Services.Abstract;
@@ -23,8 +24,7 @@ namespace InspectR.Tests
 
         private static Phone StartPhone()
         {
-            Environment.SetEnvironmentVariable("INSPECTR_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-            Phone phone = Phone.Start();
+            Phone phone = Phones.StartPhone(Directory.CreateTempSubdirectory().FullName);
             phone.WaitFor("#LoginButton");
             return phone;
         }
@@ -52,11 +52,7 @@ namespace InspectR.Tests
         public void LogFilesAreListedReadAndDeletedFromTheHelpPage()
         {
             using Phone phone = StartPhone();
-            phone.Run("type Username inspector1");
-            phone.Run("type Password Welcome1!");
-            phone.Run("tap LoginButton");
-            phone.WaitFor("Enable Biometrics");
-            phone.Run("answer No");
+            Phones.SignIn(phone, "inspector1", "Welcome1!", "No");
             phone.WaitFor("== All Orders ==");
             phone.Run("tap Menu");
             phone.WaitFor("#DrawerItemLabel \"Help & Support\"");
@@ -87,9 +83,16 @@ namespace InspectR.Tests
         {
             using Phone phone = StartPhone();
             int errorId = server.Data.ErrorReports.Count + 1;
-            await Task.Run(() => Dependency.For<AppErrorHandler>().RaiseError("Test", new InvalidOperationException("Upload failed")));
+            // Raised off the main thread, as AsyncHelper does; a call marked quiet shows nothing and reports nothing.
+            await Task.Run(() =>
+            {
+                Dependency.For<AppErrorHandler>().RaiseError("Test", new ApiCallException("Session renewal in background").SuppressErrorDialog());
+                Dependency.For<AppErrorHandler>().RaiseError("Test", new InvalidOperationException("Upload failed"));
+            });
 
             phone.WaitFor($"Error ID: {errorId}");
+            Assert.Equal(errorId, server.Data.ErrorReports.Count);
+            Assert.Contains("Upload failed", server.Data.ErrorReports.Last()["stackTrace"].ToString());
             phone.Run("tap Copy Error ID");
             phone.WaitFor("#LoginButton");
             Assert.Equal(errorId.ToString(), await Clipboard.GetTextAsync());

@@ -30,12 +30,7 @@ namespace InspectR.Tests
         {
             Environment.SetEnvironmentVariable("INSPECTR_DEVICE_DIR", Directory.CreateTempSubdirectory().FullName);
             Phone phone = StartPhone(dataDirectory ?? Directory.CreateTempSubdirectory().FullName);
-            phone.WaitFor("#LoginButton");
-            phone.Run("type Username inspector1");
-            phone.Run("type Password Welcome1!");
-            phone.Run("tap LoginButton");
-            phone.WaitFor("Enable Biometrics");
-            phone.Run("answer No");
+            SignIn(phone, "inspector1", "Welcome1!", "No");
             phone.WaitFor("4 of 4 orders shown");
             return phone;
         }

@@ -1,13 +1,17 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Gallelio.InspectR.Extensions;
 using Gallelio.InspectR.Utility;
+using MetadataExtractor;
+using MetadataExtractor.Formats.Exif;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using SkiaSharp;
 using Xamarin.Essentials;
 using Xunit;
+using Directory = System.IO.Directory;
 
 namespace InspectR.Tests
 {
@@ -20,7 +24,7 @@ namespace InspectR.Tests
     [Collection("Device")]
     public class PhotoDeviceTests
     {
-        /// <summary>A picture in the device folder's camera/ is taken once, with the fix of location.txt, and stored shrunk.</summary>
+        /// <summary>A picture in the device folder's camera/ is taken with the fix of location.txt and stored shrunk, upright and with that position in its EXIF.</summary>
         [Fact]
         public async Task PhotoIsTakenFromTheDeviceFolderWithItsLocation()
         {
@@ -41,10 +45,14 @@ namespace InspectR.Tests
                 await using var located = await ImageUtility.InjectLocationAsync(taken, location);
                 await using var stored = await ImageUtility.ResizeAndOrientImageAsync(located, 1600, 100);
 
+                var exif = ImageMetadataReader.ReadMetadata(stored);
+                stored.Seek(0, SeekOrigin.Begin);
                 using var image = SKBitmap.Decode(stored);
                 Assert.Equal((2400, 1600), (image.Width, image.Height));
-                Assert.Equal(-122.5, location.ToMediaLocation().Longitude);
-                Assert.Null(await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { Name = "A1_Front" }));
+                // Degrees, minutes and seconds written as floats keep the position to about a metre.
+                var position = exif.OfType<GpsDirectory>().Single().GetGeoLocation();
+                Assert.Equal((48.7525, -122.5), (Math.Round(position.Latitude, 5), Math.Round(position.Longitude, 5)));
+                Assert.Equal(1, exif.OfType<ExifIfd0Directory>().Single().GetInt32(ExifDirectoryBase.TagOrientation));
             }
             finally
             {

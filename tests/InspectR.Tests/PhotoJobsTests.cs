@@ -12,6 +12,7 @@ using Gallelio.InspectR.UI.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static InspectR.Tests.Phones;
 
 namespace InspectR.Tests
 {
@@ -32,14 +33,8 @@ namespace InspectR.Tests
             foreach (string folder in new[] { "camera", "gallery" })
                 File.Copy(Path.Combine(AppContext.BaseDirectory, "sample-photo.jpg"), Path.Combine(Directory.CreateDirectory(Path.Combine(device, folder)).FullName, "shot.jpg"));
             Environment.SetEnvironmentVariable("INSPECTR_DEVICE_DIR", device);
-            Environment.SetEnvironmentVariable("INSPECTR_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-            Phone phone = Phone.Start();
-            phone.WaitFor("#LoginButton");
-            phone.Run($"type Username {user}");
-            phone.Run($"type Password {password}");
-            phone.Run("tap LoginButton");
-            phone.WaitFor("Enable Biometrics");
-            phone.Run("answer No");
+            Phone phone = StartPhone(Directory.CreateTempSubdirectory().FullName);
+            SignIn(phone, user, password, "No");
             phone.WaitFor($"{orders} of {orders} orders shown");
             phone.Run($"tap {policy}");
             phone.WaitFor("All Photos");

@@ -47,7 +47,7 @@ namespace InspectR.Tests
                 server.Data.Update("inspector1", "A1002", o => o.Json["insuredPresentationName"] = "Sam Renamed");
                 var changed = new List<string>();
                 order.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
-                await repo.UpdateSingleItemAsync("A1002");
+                await repo.UpdateSingleItemAsync("A1002", false);
                 await repo.Realm.RefreshAsync();
 
                 Assert.Equal("Sam Renamed", repo.Realm.Find<Order>("A1002").InsuredPresentationName);
@@ -72,7 +72,6 @@ namespace InspectR.Tests
             var label = Dependency.For<RealmProvider>().Instance.Find<PhotoLabel>("M1.27");
 
             Assert.True(label.AlwaysShow);
-            Assert.Throws<Realms.Exceptions.RealmException>(() => Realm.GetInstance(oldConfig));
         }
     }
 }

@@ -60,8 +60,6 @@ namespace Gallelio.InspectR.Services.Data
             }
         }
 
-        public virtual Task UpdateSingleItemAsync(TKey key) => FetchSingleObjectAsync(key);
-
         /// <summary>
         /// Fetches every object from the server and stores each one as it is yielded.
         /// </summary>

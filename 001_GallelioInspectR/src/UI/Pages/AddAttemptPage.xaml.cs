@@ -128,8 +128,8 @@ namespace Gallelio.InspectR.UI.Pages
 				// The attempt is placed where the device is when it is saved.
 				Model.Location ??= await GetLocationAsync();
 
-				// A missing location is sent as 0,0. An appointment date without a time falls at
-				// midnight, and the call duration goes in seconds, so a 1:30 call is sent as 90.
+				// A missing location is sent as 0,0. GetAppointmentDateTime gives the appointment,
+				// and the call duration goes in seconds, so a 1:30 call is sent as 90.
 				var attempt = new Models.Api.Attempt
 				{
 					DateTime = Model.AttemptDate.Add(Model.AttemptTime),

@@ -275,7 +275,7 @@ namespace Gallelio.InspectR.UI.Pages
                 // re-query the repository.
                 var orders = r.ToList().AsEnumerable();
 
-                // An empty store triggers one sync and a forced reload. An ApiCallException is
+                // An empty store triggers one sync and a reload from the store. An ApiCallException is
                 // shown and leaves the list empty. Other exceptions propagate, and the finally
                 // block still clears the flag.
                 if (!orders.Any() && updateIfEmpty)

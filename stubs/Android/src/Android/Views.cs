@@ -27,8 +27,6 @@ namespace Android.Views
 {
     public class View : Java.Lang.Object
     {
-        private int[] drawableState;
-
         public View(Context context) => Context = context;
 
         public event EventHandler<TouchEventArgs> Touch;
@@ -95,9 +93,7 @@ namespace Android.Views
                 Window.CurrentFocus = null;
         }
 
-        public int[] GetDrawableState() => drawableState ??= OnCreateDrawableState(0);
-
-        public void RefreshDrawableState() => drawableState = OnCreateDrawableState(0);
+        public void RefreshDrawableState() => OnCreateDrawableState(0);
 
         protected virtual int[] OnCreateDrawableState(int extraSpace)
         {
@@ -173,10 +169,6 @@ namespace Android.Views
         public ViewGroup(Context context) : base(context)
         {
         }
-
-        public int ChildCount => children.Count;
-
-        public View GetChildAt(int index) => children[index];
 
         public void AddView(View child) => children.Add(child);
 

@@ -57,11 +57,7 @@ namespace Android.App
     {
         public bool MainLauncher { get; set; }
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string RoundIcon { get; set; }
-        public string Theme { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
     }
 }
 
@@ -75,13 +71,6 @@ namespace Android.Content.PM
         UiMode = 0x200,
         ScreenSize = 0x400,
         SmallestScreenSize = 0x800
-    }
-
-    public enum ScreenOrientation
-    {
-        Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1
     }
 }
 

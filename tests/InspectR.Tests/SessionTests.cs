@@ -1,10 +1,8 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AndroidHost;
-using Gallelio.InspectR.Exceptions;
 using Gallelio.InspectR.IoC;
 using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Services.BackgroundTasks;
@@ -14,12 +12,8 @@ using static InspectR.Tests.Phones;
 namespace InspectR.Tests
 {
     [Collection("App")]
-    public class SessionAndErrorTests
+    public class SessionTests
     {
-        private readonly ApiServerFixture server;
-
-        public SessionAndErrorTests(ApiServerFixture server) => this.server = server;
-
         [Fact]
         public async Task TheSessionIsKeptAliveWhileSignedInAndReadBackAfterARestart()
         {
@@ -33,11 +27,7 @@ namespace InspectR.Tests
                 var keepAlive = Dependency.Inject<SessionKeepAliveTask>();
                 Assert.False(keepAlive.IsEnabled);
 
-                phone.Run("type Username inspector1");
-                phone.Run("type Password Welcome1!");
-                phone.Run("tap LoginButton");
-                phone.WaitFor("Enable Biometrics");
-                phone.Run("answer No");
+                SignIn(phone, "inspector1", "Welcome1!", "No");
 
                 var authStorage = Dependency.For<AuthStorage>();
                 SpinWait.SpinUntil(() => authStorage.IsSignedIn, TimeSpan.FromSeconds(15));
@@ -58,27 +48,6 @@ namespace InspectR.Tests
                 Assert.Equal(biometricsToken, authStorage.BiometricsToken);
                 Assert.Equal(biometricsExpiry, authStorage.BiometricsTokenExpiryTime);
             }
-        }
-
-        [Fact]
-        public async Task AnErrorIsReportedOnceAndItsDialogShowsTheServersErrorId()
-        {
-            using Phone phone = StartPhone(Directory.CreateTempSubdirectory().FullName);
-            phone.WaitFor("#LoginButton");
-            var errorHandler = Dependency.For<AppErrorHandler>();
-            int reportsBefore = server.Data.ErrorReports.Count;
-
-            // Raised off the main thread, as AsyncHelper does; a call marked quiet shows nothing and reports nothing.
-            await Task.Run(() =>
-            {
-                errorHandler.RaiseError("Test", new ApiCallException("Session renewal in background").SuppressErrorDialog());
-                errorHandler.RaiseError("Test", new InvalidOperationException("Something broke"));
-            });
-
-            string screen = phone.WaitFor($"Error ID: {reportsBefore + 1}");
-            Assert.Contains("Something broke", screen);
-            Assert.Equal(reportsBefore + 1, server.Data.ErrorReports.Count);
-            Assert.Contains("Something broke", server.Data.ErrorReports.Last()["stackTrace"].ToString());
         }
     }
 }
