@@ -131,14 +131,15 @@ namespace Realms
     public static class CollectionExtensions
     {
         /// <summary>
-        /// The callback runs after each commit that adds, removes, moves or changes an item of the list, on the
-        /// subscribing thread, once the commit is done. Dispose the token to stop.
+        /// The callback runs first with the list as it is (changes null), then after each commit that adds, removes,
+        /// moves or changes an item of the list, on the subscribing thread, once the commit is done. Dispose the token to stop.
         /// </summary>
         public static IDisposable SubscribeForNotifications<T>(this IList<T> list, NotificationCallbackDelegate<T> callback) =>
             Notifications.Subscribe(() => list, callback);
 
         /// <summary>
-        /// The callback runs after each commit that changes the query's results, on the subscribing thread.
+        /// The callback runs first with the results as they are (changes null), then after each commit that changes
+        /// them, on the subscribing thread.
         /// </summary>
         public static IDisposable SubscribeForNotifications<T>(this IQueryable<T> query, NotificationCallbackDelegate<T> callback) =>
             Notifications.Subscribe(() => query, callback);
@@ -186,6 +187,8 @@ namespace Realms
                 this.source = source;
                 this.callback = callback;
                 last = source().ToArray();
+                // As Realm does, a first notification brings the results as they are, with no changes.
+                Deliver(new Results(last), null, null);
             }
 
             public void Check(HashSet<RealmObject> changed)

@@ -1,8 +1,9 @@
 // Stands in for the Realm package's Realms.Realm (an open database), Transaction, RealmConfiguration, Migration and
-// ThreadSafeReference, over the in-memory RealmStore of the configuration's path.
+// ThreadSafeReference, over the RealmStore of the configuration's path, kept in the database file there.
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Realms.Exceptions;
@@ -25,15 +26,18 @@ namespace Realms
         public RealmConfiguration Config { get; }
 
         /// <summary>
-        /// Opens the database at the configuration's path. A path that holds an older schema version is migrated
-        /// first: the configuration's migration callback runs inside a write, and a failure leaves the data as it was.
+        /// Opens the database at the configuration's path, reading the file there when its store is new. A file of an
+        /// older schema version is migrated first: the configuration's migration callback runs inside a write, and a
+        /// failure leaves the data as it was.
         /// </summary>
         public static Realm GetInstance(RealmConfiguration config)
         {
-            var store = RealmStore.For(config.DatabasePath);
+            var store = RealmStore.For(config);
             var realm = new Realm(config, store);
             lock (store)
             {
+                if (store.SchemaVersion == null && File.Exists(config.DatabasePath))
+                    store.Load(realm);
                 if (store.SchemaVersion > config.SchemaVersion)
                     throw new RealmException($"Provided schema version {config.SchemaVersion} is less than last set version {store.SchemaVersion}.");
                 if (store.SchemaVersion < config.SchemaVersion)
@@ -44,7 +48,11 @@ namespace Realms
                         migrationWrite.Commit();
                     }
                 }
-                store.SchemaVersion = config.SchemaVersion;
+                if (store.SchemaVersion != config.SchemaVersion)
+                {
+                    store.SchemaVersion = config.SchemaVersion;
+                    store.Save();
+                }
             }
             return realm;
         }
@@ -142,7 +150,8 @@ namespace Realms
     }
 
     /// <summary>
-    /// A write. Commit makes it visible to listeners; disposing it uncommitted rolls every change back.
+    /// A write. Commit stores it in the file and makes it visible to listeners; disposing it uncommitted rolls every
+    /// change back.
     /// </summary>
     public class Transaction : IDisposable
     {
@@ -172,6 +181,8 @@ namespace Realms
                     changed[entry.Key] = names;
             }
             var structural = Added.Count > 0 || Removed.Count > 0;
+            if (changed.Count > 0 || structural)
+                realm.store.Save();
             End();
             if (changed.Count == 0 && !structural)
                 return;

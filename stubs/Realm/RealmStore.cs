@@ -1,10 +1,14 @@
-// Part of the Realm stand-in (the database file itself): the objects stored under one database path, shared by
-// every Realm opened on that path for the life of the process.
+// Part of the Realm stand-in (the database file itself): the objects stored under one database path, kept as JSON in
+// the file there and shared by the Realms opened on the path with one configuration. A configuration that opens the
+// path anew (the app started again, in this process too) gets a store read from the file.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Realms.Exceptions;
 
 namespace Realms
@@ -21,14 +25,80 @@ namespace Realms
         internal ulong? SchemaVersion;
         internal long Version;
         internal Transaction Current;
+        private readonly RealmConfiguration config;
+        private readonly object saving = new object();
 
-        public static RealmStore For(string path)
+        private RealmStore(RealmConfiguration config) => this.config = config;
+
+        public static RealmStore For(RealmConfiguration config)
         {
             lock (Stores)
             {
-                if (!Stores.TryGetValue(path, out var store))
-                    Stores[path] = store = new RealmStore();
+                if (!Stores.TryGetValue(config.DatabasePath, out var store) || store.config != config)
+                    Stores[config.DatabasePath] = store = new RealmStore(config);
                 return store;
+            }
+        }
+
+        /// <summary>
+        /// Writes every object with its values to the file: a link or a list item as the index of its object.
+        /// </summary>
+        public void Save()
+        {
+            lock (saving)
+            {
+                var rows = All();
+                var index = rows.Select((row, i) => (row, i)).ToDictionary(e => e.row, e => e.i);
+                object Ref(object link) => link == null ? null : (object)index[((RealmObject)link).row];
+                var objects = rows.Select(row => new
+                {
+                    Type = $"{row.GetType().FullName}, {row.GetType().Assembly.GetName().Name}",
+                    Values = Snapshot(row).ToDictionary(e => e.Key, e => e.Value is object[] items ? items.Select(Ref).ToArray() : e.Value is RealmObject ? Ref(e.Value) : e.Value),
+                });
+                File.WriteAllText(config.DatabasePath, JsonConvert.SerializeObject(new { SchemaVersion, Objects = objects }));
+            }
+        }
+
+        /// <summary>
+        /// Reads the objects of the file into the store, managed by realm.
+        /// </summary>
+        public void Load(Realm realm)
+        {
+            var file = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(config.DatabasePath), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            SchemaVersion = (ulong)file["SchemaVersion"];
+            var objects = (JArray)file["Objects"];
+            var rows = objects.Select(o => (RealmObject)Activator.CreateInstance(Type.GetType((string)o["Type"], true))).ToList();
+            RealmObject Row(JToken token) => token.Type == JTokenType.Null ? null : rows[(int)token];
+            for (var i = 0; i < rows.Count; i++)
+            {
+                var row = rows[i];
+                var type = row.GetType();
+                var schema = ObjectSchema.For(type);
+                row.row = row;
+                row.realm = realm;
+                row.values = new Dictionary<string, object>();
+                foreach (var entry in (JObject)objects[i]["Values"])
+                {
+                    var property = type.GetProperty(entry.Key);
+                    var propertyType = property.PropertyType;
+                    if (propertyType.IsGenericType && propertyType.GetGenericTypeDefinition() == typeof(IList<>))
+                    {
+                        ((IRealmList)row.ListFor(entry.Key, propertyType.GetGenericArguments()[0])).Reset(entry.Value.Select(Row).ToArray());
+                        continue;
+                    }
+                    var value = typeof(RealmObject).IsAssignableFrom(propertyType) ? Row(entry.Value) : entry.Value.ToObject(propertyType);
+                    if (schema.Helper == null)
+                        property.SetValue(row, value);
+                    else
+                        row.values[entry.Key] = value;
+                }
+                foreach (var (name, field, itemType) in schema.Lists)
+                    field.SetValue(row, row.ListFor(name, itemType));
+                if (!tables.TryGetValue(type, out var table))
+                    tables[type] = table = new List<RealmObject>();
+                table.Add(row);
+                if (schema.PrimaryKey != null)
+                    keys[(type, row.key = Normalize(schema.PrimaryKey.GetValue(row)))] = row;
             }
         }
 

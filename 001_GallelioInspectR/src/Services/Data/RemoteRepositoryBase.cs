@@ -22,11 +22,31 @@ namespace Gallelio.InspectR.Services.Data
 
         public bool NeedsUpdate => synchronizedFor != Dependency.For<AuthStorage>().LastSignedInUsername;
 
+        // The sync under way, which callers that ask meanwhile share: a second one would open a
+        // second write on the same Realm.
+        private static Task running;
+
         /// <summary>
         /// Stores every object the server returns, then removes the stored objects it no longer
         /// returned.
         /// </summary>
         public async Task SynchronizeAsync()
+        {
+            var sync = running ??= SynchronizeOnceAsync();
+            try
+            {
+                await sync;
+            }
+            finally
+            {
+                if (running == sync)
+                {
+                    running = null;
+                }
+            }
+        }
+
+        private async Task SynchronizeOnceAsync()
         {
             var user = Dependency.For<AuthStorage>().LastSignedInUsername;
             var fetchedKeys = new HashSet<object>();
