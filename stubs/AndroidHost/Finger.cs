@@ -56,7 +56,10 @@ namespace AndroidHost
             bool reacts(Element e) => ScreenText.IsTappable(e) || e is InputView;
             List<object> reached = Find(page, target).Where(f => f == ScreenText.MenuButton || Receiver(f, reacts) != null).ToList();
             // Of the same text shown twice, the one drawn over the other is the one the finger meets.
-            object found = reached.Aggregate((object)null, (first, next) => first == null || next is Element over && first is Element under && DrawnOver(over, under) ? next : first);
+            object found = reached.FirstOrDefault();
+            foreach (object next in reached.Skip(1))
+                if (next is Element over && found is Element under && DrawnOver(over, under))
+                    found = next;
             if (found == ScreenText.MenuButton)
             {
                 ScreenText.FlyoutHolding(page).IsPresented = true;

@@ -180,11 +180,11 @@ namespace Realms
                 if (names.Count > 0)
                     changed[entry.Key] = names;
             }
-            var structural = Added.Count > 0 || Removed.Count > 0;
-            if (changed.Count > 0 || structural)
+            var anything = changed.Count > 0 || Added.Count > 0 || Removed.Count > 0;
+            if (anything)
                 realm.store.Save();
             End();
-            if (changed.Count == 0 && !structural)
+            if (!anything)
                 return;
             realm.store.Version++;
             foreach (var entry in changed)
