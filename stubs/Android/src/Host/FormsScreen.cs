@@ -15,6 +15,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         private static readonly List<ScreenDialog> dialogs = new List<ScreenDialog>();
         private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+        private static readonly ConditionalWeakTable<ListView, Dictionary<object, Cell>> listCells = new ConditionalWeakTable<ListView, Dictionary<object, Cell>>();
         private static List<Page> shown = new List<Page>();
 
         /// <summary>Raised on the main thread when the page on top changes or a dialog opens or closes.</summary>
@@ -34,7 +35,8 @@ namespace Xamarin.Forms.Platform.Android
         public static IEnumerable<Element> ChildrenOf(Element element) => element switch
         {
             ContentPage page when NavigationPage.GetTitleView(page) is View titleView => new Element[] { titleView }.Concat(((IElementController)page).LogicalChildren),
-            ListView list => ((ITemplatedItemsView<Cell>)list).TemplatedItems,
+            ListView list when list.CachingStrategy == ListViewCachingStrategy.RetainElement => ((ITemplatedItemsView<Cell>)list).TemplatedItems,
+            ListView list => ListCells(list),
             TableView table => table.Root.SelectMany(section => section),
             ViewCell cell => new Element[] { cell.View },
             ItemsView items => ItemViews(items),
@@ -182,6 +184,23 @@ namespace Xamarin.Forms.Platform.Android
                 views[item] = view;
             }
             return items.Select(item => views[item]);
+        }
+
+        // As the Android adapter does for a list that recycles its cells (Xamarin.Forms keeps none then): one cell for
+        // each item, made once and bound to it. A list that retains its cells keeps them itself.
+        private static IEnumerable<Element> ListCells(ListView list)
+        {
+            Dictionary<object, Cell> cells = listCells.GetOrCreateValue(list);
+            List<object> items = ((ITemplatedItemsList<Cell>)list.TemplatedItems).ListProxy.Cast<object>().ToList();
+            foreach (object gone in cells.Keys.Except(items).ToList())
+            {
+                ((IItemsView<Cell>)list).UnhookContent(cells[gone]);
+                cells.Remove(gone);
+            }
+            for (int row = 0; row < items.Count; row++)
+                if (!cells.ContainsKey(items[row]))
+                    cells[items[row]] = list.TemplatedItems.ActivateContent(row, items[row]);
+            return items.Select(item => cells[item]);
         }
     }
 
