@@ -166,41 +166,37 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         // As the Android adapter does: one view from the item template for each item, its binding context the item.
-        private static IEnumerable<Element> ItemViews(ItemsView itemsView)
-        {
-            Dictionary<object, View> views = itemViews.GetOrCreateValue(itemsView);
-            List<object> items = (itemsView.ItemsSource ?? Array.Empty<object>()).Cast<object>().ToList();
-            foreach (object gone in views.Keys.Except(items).ToList())
-            {
-                itemsView.RemoveLogicalChild(views[gone]);
-                views.Remove(gone);
-            }
-            foreach (object item in items.Where(item => !views.ContainsKey(item)))
+        private static IEnumerable<Element> ItemViews(ItemsView itemsView) =>
+            KeptForItems(itemViews.GetOrCreateValue(itemsView), itemsView.ItemsSource ?? Array.Empty<object>(), (index, item) =>
             {
                 DataTemplate template = itemsView.ItemTemplate?.SelectDataTemplate(item, itemsView);
                 View view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
                 view.BindingContext = item;
                 itemsView.AddLogicalChild(view);
-                views[item] = view;
-            }
-            return items.Select(item => views[item]);
-        }
+                return view;
+            }, itemsView.RemoveLogicalChild);
 
         // As the Android adapter does for a list that recycles its cells (Xamarin.Forms keeps none then): one cell for
-        // each item, made once and bound to it. A list that retains its cells keeps them itself.
-        private static IEnumerable<Element> ListCells(ListView list)
+        // each item, bound to it. A list that retains its cells keeps them itself.
+        private static IEnumerable<Element> ListCells(ListView list) =>
+            KeptForItems(listCells.GetOrCreateValue(list), ((ITemplatedItemsList<Cell>)list.TemplatedItems).ListProxy,
+                list.TemplatedItems.ActivateContent, ((IItemsView<Cell>)list).UnhookContent);
+
+        /// <summary>The elements kept for the items, in their order: one made for an item that has none, the one of an
+        /// item that is gone dropped.</summary>
+        private static IEnumerable<Element> KeptForItems<TElement>(Dictionary<object, TElement> kept, System.Collections.IEnumerable itemsSource,
+            Func<int, object, TElement> make, Action<TElement> drop) where TElement : Element
         {
-            Dictionary<object, Cell> cells = listCells.GetOrCreateValue(list);
-            List<object> items = ((ITemplatedItemsList<Cell>)list.TemplatedItems).ListProxy.Cast<object>().ToList();
-            foreach (object gone in cells.Keys.Except(items).ToList())
+            List<object> items = itemsSource.Cast<object>().ToList();
+            foreach (object gone in kept.Keys.Except(items).ToList())
             {
-                ((IItemsView<Cell>)list).UnhookContent(cells[gone]);
-                cells.Remove(gone);
+                drop(kept[gone]);
+                kept.Remove(gone);
             }
-            for (int row = 0; row < items.Count; row++)
-                if (!cells.ContainsKey(items[row]))
-                    cells[items[row]] = list.TemplatedItems.ActivateContent(row, items[row]);
-            return items.Select(item => cells[item]);
+            for (int index = 0; index < items.Count; index++)
+                if (!kept.ContainsKey(items[index]))
+                    kept[items[index]] = make(index, items[index]);
+            return items.Select(item => kept[item]);
         }
     }
 
