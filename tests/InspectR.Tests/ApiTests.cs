@@ -34,6 +34,12 @@ namespace InspectR.Tests
             Assert.True(storage.SessionTokenExpiryTime > DateTime.UtcNow);
             Assert.True(await auth.SessionKeepAliveAsync());
 
+            // A 401 with a body while signed in starts the renewal, as an empty one does.
+            storage.IsSignedIn = true;
+            var unauthorized = await Assert.ThrowsAsync<ApiCallException>(() => auth.GetAuthTokenCredentialsAsync("inspector2", "wrong"));
+            Assert.True(unauthorized.ErrorDialogSuppressed);
+            storage.IsSignedIn = false;
+
             var enrolled = await auth.EnrollBiometricsTokenAsync();
             Assert.True(enrolled.Success);
             Assert.True(await auth.GetAuthTokenBiometricsAsync(enrolled.Token));

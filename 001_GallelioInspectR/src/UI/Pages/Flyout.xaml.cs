@@ -661,6 +661,7 @@ namespace Gallelio.InspectR.UI.Pages
                 detailNavigation.Pushed += OnNavigationPageNavigated;
                 detailNavigation.Popped += OnNavigationPageNavigated;
                 detailNavigationPage = detailNavigation;
+                flyoutPage.IsGestureEnabled = (detailNavigation.Navigation.NavigationStack.Count == 1);
             }
             else
             {

@@ -184,8 +184,9 @@ namespace Gallelio.InspectR.UI.Pages
                         if (!await CheckServerStatusAsync())
                             return;
 
-                        // A true result means navigation to the main page has already happened, so
-                        // the page must not be made available or prompt for biometrics.
+                        // A true result means navigation to the main page has already happened, or
+                        // the servers are down, so the page must not be made available or prompt for
+                        // biometrics.
                         if (await CheckLoginStatusAsync())
                             return;
 
@@ -249,18 +250,17 @@ namespace Gallelio.InspectR.UI.Pages
             catch (ApiCallException e) when (e.ErrorCodes.Contains("-314159"))
             {
                 // The maintenance error code is handled the same way in CheckServerStatusAsync.
-                // Returning false here leads the caller on to MakeAvailable, which clears this
-                // notice again.
+                // Returning true keeps the caller from MakeAvailable, which would clear this notice.
                 MakeUnavailable("Down For Maintenance",
                     "The application servers are currently offline due to scheduled maintenance, and you will be unable to sign in. Please try again later.");
-                return false;
+                return true;
             }
             catch (ApiCallException e)
             {
-                // Other API errors are only logged, and the form is not faded back in on this
-                // path.
+                // Other API errors are logged, and the form is faded back in for a manual sign-in.
                 Log.Error("An error occurred during initial login page status check:");
                 Log.Error(e.ToString());
+                await Task.WhenAll(LoginFrame.FadeTo(1), LoginButton.FadeTo(1));
             }
 
             return false;

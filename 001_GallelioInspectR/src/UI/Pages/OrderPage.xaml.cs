@@ -119,6 +119,7 @@ namespace Gallelio.InspectR.UI.Pages
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
+			AgentExpander.PropertyChanged -= AgentExpanderOnPropertyChanged;
 			hasAppeared = false;
 		}
 
@@ -343,7 +344,7 @@ namespace Gallelio.InspectR.UI.Pages
 
 				// The token limits the call to the configured maximum duration; a cancelled call
 				// ends up in the OperationCanceledException handler and shows nothing.
-				var cancelSource = new CancellationTokenSource(Constants.Calls.MaximumCallDuration);
+				using var cancelSource = new CancellationTokenSource(Constants.Calls.MaximumCallDuration);
 
 				try
 				{

@@ -248,10 +248,12 @@ namespace Gallelio.InspectR.UI.Pages
 
         private async Task PopulateOrdersAsync(bool updateIfEmpty = true)
         {
-            // This guards against re-entry from overlapping change notifications. It also skips
-            // work while the page is hidden, where OnOrdersChanged updates only the badge count.
+            // This guards against re-entry from overlapping change notifications; one that comes
+            // meanwhile is taken up once the running populate ends. It also skips work while the
+            // page is hidden, where OnOrdersChanged updates only the badge count.
             if (isPopulatingOrders || !hasAppeared)
             {
+                needsRefresh |= isPopulatingOrders;
                 return;
             }
 
@@ -260,13 +262,11 @@ namespace Gallelio.InspectR.UI.Pages
             try
             {
                 // Handlers are detached from the previous list before it is replaced, so an order
-                // shown again does not collect a second Deleting handler.
-                if (Model.Orders != null)
+                // shown again does not collect a second Deleting handler. They sit on every order
+                // the search picks from, so an order a later search shows has one too.
+                foreach (var o in allOrders)
                 {
-                    foreach (var o in Model.Orders)
-                    {
-                        o.Deleting -= OrderWillDelete;
-                    }
+                    o.Deleting -= OrderWillDelete;
                 }
 
                 var r = await OrdersRepo.AllOrders();
@@ -304,7 +304,7 @@ namespace Gallelio.InspectR.UI.Pages
                 Model.TotalOrderCount = DrawerItemCount = orders.Count();
                 Model.Orders = GetSearchResults();
 
-                foreach (var o in Model.Orders)
+                foreach (var o in allOrders)
                 {
                     o.Deleting += OrderWillDelete;
                 }
@@ -312,6 +312,12 @@ namespace Gallelio.InspectR.UI.Pages
             finally
             {
                 isPopulatingOrders = false;
+            }
+
+            if (needsRefresh && !Model.IsRefreshing)
+            {
+                needsRefresh = false;
+                await PopulateOrdersAsync(updateIfEmpty: false);
             }
 
             GC.Collect(GC.MaxGeneration);

@@ -50,14 +50,19 @@ namespace Gallelio.InspectR.UI.Pages
 				base.OnAppearing();
 				IsBusy = true;
 
-				// Open the file as shared read to avoid any access issues
-				await using var logFile = File.Open(logFilePath, FileMode.Open,
-					FileAccess.Read, FileShare.Read);
-				using var streamReader = new StreamReader(logFile);
-				// The whole file becomes one string, so an empty file shows an empty label.
-				LogFileContents = await streamReader.ReadToEndAsync();
-
-				IsBusy = false;
+				try
+				{
+					// Open the file as shared read to avoid any access issues
+					await using var logFile = File.Open(logFilePath, FileMode.Open,
+						FileAccess.Read, FileShare.Read);
+					using var streamReader = new StreamReader(logFile);
+					// The whole file becomes one string, so an empty file shows an empty label.
+					LogFileContents = await streamReader.ReadToEndAsync();
+				}
+				finally
+				{
+					IsBusy = false;
+				}
 			}, false);
 		}
 

@@ -119,9 +119,14 @@ namespace Gallelio.InspectR.UI.Controls.Order
 		{
 			base.OnParentSet();
 
+			// Detached, the list stops listening to its collection; attached again, it listens again.
 			if (Parent == null)
 			{
-				OnOrdersChanged(null, null);
+				OnOrdersChanged(Orders, null);
+			}
+			else
+			{
+				OnOrdersChanged(Orders, Orders);
 			}
 		}
 
