@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Gallelio.InspectR.Extensions;
+using Gallelio.InspectR.IO;
 using Gallelio.InspectR.Utility;
 using MetadataExtractor;
 using MetadataExtractor.Formats.Exif;
@@ -59,6 +60,35 @@ namespace InspectR.Tests
                 Environment.SetEnvironmentVariable("INSPECTR_DEVICE_DIR", before);
                 if (photo != null)
                     File.Delete(photo.Path);
+            }
+        }
+    }
+
+    /// <summary>The phone's time zone is set through the environment (TZ), so these run alone too.</summary>
+    [Collection("Device")]
+    public class DeviceTimeZoneTests
+    {
+        [Fact]
+        public void TheEmbeddedSettingsFileIsReadWholeEachTimeInAZoneAheadOfUtc()
+        {
+            var before = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var file = new ManifestStreamFileProvider(typeof(ImageUtility).Assembly).GetFileInfo("appsettings.json");
+
+                Assert.Equal(DateTimeOffset.MinValue, file.LastModified);
+                for (var read = 0; read < 2; read++)
+                {
+                    using var reader = new StreamReader(file.CreateReadStream());
+                    Assert.Contains("\"BaseUrl\"", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", before);
+                TimeZoneInfo.ClearCachedData();
             }
         }
     }

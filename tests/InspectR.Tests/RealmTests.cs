@@ -2,13 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using AndroidHost;
+using Gallelio.InspectR.Extensions;
 using Gallelio.InspectR.IoC;
 using Gallelio.InspectR.Models.Realm;
+using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Services.Abstract;
 using Gallelio.InspectR.Services.Api;
 using Gallelio.InspectR.Services.BackgroundTasks;
 using Gallelio.InspectR.Services.Data;
+using Gallelio.InspectR.Utility.Mapper;
 using Nito.AsyncEx;
 using Realms;
 using Xunit;
@@ -57,7 +61,36 @@ namespace InspectR.Tests
                 Assert.Equal("Sam Renamed", repo.Realm.Find<Order>("A1002").InsuredPresentationName);
                 Assert.Contains(nameof(order.InsuredPresentationName), changed);
                 Assert.Equal(3, changes.Count);
+
+                // An update that awaits an answer from a thread of its own (as a device's callback) goes on on the worker realm's thread.
+                var waiting = new TaskCompletionSource();
+                var answer = new TaskCompletionSource();
+                var threads = new List<int>();
+                var update = repo.Realm.UpdateAsync<Order, string>("A1002", async o =>
+                {
+                    threads.Add(Environment.CurrentManagedThreadId);
+                    waiting.SetResult();
+                    await answer.Task;
+                    threads.Add(Environment.CurrentManagedThreadId);
+                    o.InspectorNotes = "Gate code 4411";
+                });
+                await waiting.Task;
+                await Task.Factory.StartNew(answer.SetResult, TaskCreationOptions.LongRunning);
+                await update;
+                Assert.Equal(threads[0], threads[1]);
+                Assert.Equal("Gate code 4411", repo.Realm.Find<Order>("A1002").InspectorNotes);
             });
+        }
+
+        [Fact]
+        public void ListsMapIntoEnumerableAndArrayDestinations()
+        {
+            var mapper = new Mapper(MapperUtil.BuildConfig());
+            var days = new List<DateTime> { new DateTime(2026, 3, 5), new DateTime(2026, 3, 6) };
+            var expected = days.Select(d => new DateTimeOffset(d, TimeSpan.Zero)).ToArray();
+
+            Assert.Equal(expected, mapper.Map<IEnumerable<DateTimeOffset>>(days));
+            Assert.Equal(expected, mapper.Map<DateTimeOffset[]>(days));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using Gallelio.InspectR.Models.Realm;
 using Gallelio.InspectR.Utility;
+using Gallelio.InspectR.Utility.UI.Controls;
 using Gallelio.InspectR.ViewModels;
 using Xunit;
 
@@ -37,6 +38,16 @@ namespace InspectR.Tests
             Assert.False(model.AppointmentDateTimeValid);
             Assert.False(model.AttemptDateTimeValid);
             Assert.False(model.IsValidOverall);
+        }
+
+        [Fact]
+        public void AButtonIsInTheDisabledStyleClassOnlyWhileDisabled()
+        {
+            var button = new FlatButton { IsEnabled = false };
+            Assert.Contains("IsDisabled", button.StyleClass);
+
+            button.IsEnabled = true;
+            Assert.DoesNotContain("IsDisabled", button.StyleClass);
         }
     }
 }

@@ -166,7 +166,8 @@ namespace Gallelio.InspectR.Extensions
 
         /// <summary>
         /// The object is passed to the worker thread as a ThreadSafeReference, because a Realm
-        /// object cannot be used on another thread directly.
+        /// object cannot be used on another thread directly; AsyncContext keeps an updateFunction
+        /// that awaits on that thread, with the worker realm and its transaction.
         /// </summary>
         public static async Task<T> UpdateAsync<T, TKey>(this Realm realm, TKey key, Func<Realm, T, Task> updateFunction)
             where T : RealmObject
@@ -184,7 +185,7 @@ namespace Gallelio.InspectR.Extensions
             var reference = ThreadSafeReference.Create(instance);
 
             await Task.Run(
-                async () =>
+                () => AsyncContext.Run(async () =>
                 {
                     // The worker opens its own instance with the same configuration, and disposes
                     // it once the write is committed.
@@ -199,7 +200,7 @@ namespace Gallelio.InspectR.Extensions
                             transaction.Commit();
                         }
                     }
-                }
+                })
             );
 
             // The returned instance belongs to the caller's realm; refreshing first makes it show

@@ -23,10 +23,9 @@ namespace Gallelio.InspectR.IO
         }
 
         /// <summary>
-        /// Returns the same stream on every call, so reading it twice requires rewinding or it
-        /// yields nothing.
+        /// Opens a new stream on every call, which the caller disposes.
         /// </summary>
-        public Stream CreateReadStream() => Stream;
+        public Stream CreateReadStream() => Assembly.GetManifestResourceStream(Name);
 
         public Assembly Assembly { get; }
         public string Name { get; }
@@ -39,7 +38,7 @@ namespace Gallelio.InspectR.IO
         /// <summary>
         /// Embedded resources have no modification time, so the minimum date is reported.
         /// </summary>
-        public DateTimeOffset LastModified => DateTime.MinValue;
+        public DateTimeOffset LastModified => DateTimeOffset.MinValue;
         public bool IsDirectory => false;
     }
 }

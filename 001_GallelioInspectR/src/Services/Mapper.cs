@@ -53,21 +53,31 @@ namespace Gallelio.InspectR.Services
             // implements IEnumerable<T>.
             if (source is IEnumerable sourceEnumerable)
             {
-                if (destinationType.GetInterfaces().Any(i => i.IsConstructedGenericType && i.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IEnumerable<>)))
+                // An interface does not list itself among its interfaces, so the destination type
+                // is looked at too.
+                if (destinationType.GetInterfaces().Append(destinationType).Any(i => i.IsConstructedGenericType && i.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IEnumerable<>)))
                 {
                     var destinationElementType = destinationType
                         .GetInterfaces()
+                        .Append(destinationType)
                         .Single(i => i.IsConstructedGenericType && i.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IEnumerable<>))
                         .GenericTypeArguments
                         .First();
 
-                    // Any enumerable destination is filled as a List<T>; a destination type that
-                    // List<T> does not fit fails at the cast.
+                    // Any enumerable destination is filled as a List<T>, and an array destination
+                    // gets it as an array; a destination type that neither fits fails at the cast.
                     var destinationList = (IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(destinationElementType));
 
                     foreach (var element in sourceEnumerable)
                     {
                         destinationList.Add(Map(element, destinationElementType));
+                    }
+
+                    if (destinationType.IsArray)
+                    {
+                        var destinationArray = Array.CreateInstance(destinationElementType, destinationList.Count);
+                        destinationList.CopyTo(destinationArray, 0);
+                        return destinationArray;
                     }
 
                     return destinationList;

@@ -56,7 +56,11 @@ namespace Gallelio.InspectR.Utility
                 // Resize happens before rotation, so maxShortestSideLength is measured on the
                 // stored pixels. For a 90 degree origin the width and height then swap, but the
                 // short side keeps the same length.
-                using (SKImage image = SKBitmap.Decode(codec).ResizeMaintainingAspectRatio(maxShortestSideLength, SKFilterQuality.High).AutoOrient(codec.EncodedOrigin))
+                // The decoded and resized bitmaps hold native pixel buffers, so they are disposed
+                // too; both are the same bitmap when no resize is needed.
+                using (SKBitmap decoded = SKBitmap.Decode(codec))
+                using (SKBitmap resized = decoded.ResizeMaintainingAspectRatio(maxShortestSideLength, SKFilterQuality.High))
+                using (SKImage image = resized.AutoOrient(codec.EncodedOrigin))
                 await using (var imgstream = new MemoryStream())
                 using (SKData useableData = image.Encode(SKEncodedImageFormat.Jpeg, compressionQuality))
                 {
@@ -102,7 +106,9 @@ namespace Gallelio.InspectR.Utility
                 if (codec?.EncodedFormat != SKEncodedImageFormat.Jpeg)
                     throw new UnsupportedImageFormatException("Only JPEG images are supported");
 
-                using (SKImage image = SKBitmap.Decode(codec).ResizeMaintainingAspectRatio(maxShortestSideLength, SKFilterQuality.High).AutoOrient(codec.EncodedOrigin))
+                using (SKBitmap decoded = SKBitmap.Decode(codec))
+                using (SKBitmap resized = decoded.ResizeMaintainingAspectRatio(maxShortestSideLength, SKFilterQuality.High))
+                using (SKImage image = resized.AutoOrient(codec.EncodedOrigin))
                 using (var imgstream = new MemoryStream())
                 using (SKData useableData = image.Encode(SKEncodedImageFormat.Jpeg, compressionQuality))
                 {

@@ -112,6 +112,12 @@ namespace Gallelio.InspectR.Models.Realm
 
             if (propertyName == nameof(Order.SpecialInstructions))
                 RaisePropertyChanged(nameof(Order.HasSpecialInstructions));
+
+            if (propertyName == nameof(Order.Flags))
+            {
+                RaisePropertyChanged(nameof(Order.HasSupplements));
+                RaisePropertyChanged(nameof(Order.HasAppointment));
+            }
         }
 
         /// <inheritdoc />

@@ -61,12 +61,12 @@ namespace Gallelio.InspectR.Utility.UI.Controls
         }
 
         /// <summary>
-        /// The class is toggled on the changing notification, so the checks below read IsEnabled
-        /// before the new value is stored.
+        /// The class is toggled on the changed notification, so the checks below read the new
+        /// IsEnabled value.
         /// </summary>
-        protected override void OnPropertyChanging(string propertyName = null)
+        protected override void OnPropertyChanged(string propertyName = null)
         {
-            base.OnPropertyChanging(propertyName);
+            base.OnPropertyChanged(propertyName);
 
             if (propertyName == nameof(IsEnabled))
             {
