@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AndroidHost;
+using Gallelio.InspectR.Droid.IoC;
 using Gallelio.InspectR.Droid.UI.Renderers;
 using Gallelio.InspectR.IoC;
 using Gallelio.InspectR.Services;
@@ -59,8 +60,9 @@ namespace InspectR.Tests
         [Fact]
         public async Task AFingerEnrolsAndSignsInOnOlderPhonesAndFailingFingersUnenrol() => await Task.Run(() =>
         {
-            // Before Android 9 the app shows its own fingerprint dialog over the page.
+            // Before Android 9 the app shows its own fingerprint dialog over the page; such a phone knows no USE_BIOMETRIC.
             Set("INSPECTR_SDK_INT", "27");
+            File.WriteAllText(Path.Combine(device, "denied.txt"), "android.permission.USE_BIOMETRIC");
             using (Phone phone = Phone.Start())
             {
                 SignIn(phone, "inspector1", "Welcome1!", "Yes");
@@ -84,6 +86,7 @@ namespace InspectR.Tests
 
             // The system prompt opens by itself at the next start; a finger refused until the sensor locks out ends the enrolment.
             Set("INSPECTR_SDK_INT", "30");
+            File.Delete(Path.Combine(device, "denied.txt"));
             using (Phone phone = Phone.Start())
             {
                 phone.WaitFor("[biometric] Sign In");
@@ -145,6 +148,12 @@ namespace InspectR.Tests
             phone.Run("back");
             Assert.False(keyboard.IsKeyboardOpen);
             Assert.True(SpinWait.SpinUntil(() => form.ScrollY == 0, TimeSpan.FromSeconds(5)));
+            // A keyboard service given no input manager fetches it to dismiss the keyboard.
+            phone.Run("type Username inspector3");
+            var noManager = (IKeyboardService)Activator.CreateInstance(
+                typeof(AndroidModule).Assembly.GetType("Gallelio.InspectR.Droid.Services.AndroidKeyboardService"), FormsScreen.Context, null);
+            Device.InvokeOnMainThreadAsync(noManager.DismissKeyboard).Wait();
+            Assert.False(keyboard.IsKeyboardOpen);
 
             var platform = Dependency.For<IPlatformService>();
             Action kill = Android.OS.Process.Killed;
@@ -166,6 +175,11 @@ namespace InspectR.Tests
             Assert.Equal(unchecked((int)0xFF1565C0), window.NavigationBarColor);
             Assert.Equal("Sign in with biometrics", ((IVisualElementRenderer)RendererOf<Button>(b => b.Text == "\U000F0237")).View.TooltipText);
             Assert.IsType<CustomMaterialButtonRenderer>(RendererOf<Button>(b => b.Text == "\U000F0237"));
+            // A plain Button given to the material button renderer keeps the base rendering as its colours change.
+            var plain = new Button();
+            ((IVisualElementRenderer)new CustomMaterialButtonRenderer(FormsScreen.Context)).SetElement(plain);
+            plain.TextColor = Color.Red;
+            plain.BackgroundColor = Color.Blue;
 
             SignIn(phone, "inspector1", "Welcome1!", "No");
             phone.WaitFor("P-000-1001");
@@ -181,6 +195,16 @@ namespace InspectR.Tests
             phone.WaitFor("== Add Attempt ==");
             Assert.IsType<MisMaterialDatePickerRenderer>(RendererOf<DatePicker>());
             Assert.IsType<MisMaterialTimePickerRenderer>(RendererOf<TimePicker>());
+            // The pickers' renderers, disposed with their page, are left alone by a later change of the app's theme.
+            var pickers = new[] { (IDisposable)RendererOf<DatePicker>(), (IDisposable)RendererOf<TimePicker>() };
+            // The keyboard goes first.
+            phone.Run("back");
+            phone.Run("back");
+            phone.WaitFor("(555) 010-1001");
+            foreach (IDisposable picker in pickers)
+                picker.Dispose();
+            Device.InvokeOnMainThreadAsync(() => Application.Current.UserAppTheme = OSAppTheme.Dark).Wait();
+            GC.KeepAlive(pickers);
         });
     }
 }

@@ -67,7 +67,7 @@ namespace Gallelio.InspectR.Droid.Services {
         public override void DismissKeyboard()
         {
             IBinder windowToken = activity.CurrentFocus?.WindowToken;
-            inputManager.HideSoftInputFromWindow(windowToken, HideSoftInputFlags.None);
+            InputManager.HideSoftInputFromWindow(windowToken, HideSoftInputFlags.None);
 
             activity.Window?.DecorView?.ClearFocus();
         }

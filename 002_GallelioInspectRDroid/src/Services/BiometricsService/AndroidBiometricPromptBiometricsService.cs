@@ -81,7 +81,7 @@ namespace Gallelio.InspectR.Droid.Services.BiometricsService
                 throw new Xamarin.Essentials.PermissionException("This app has not been granted permission to use the fingerprint sensor");
             }
 
-            var cancellationTokenSource = new CancellationTokenSource();
+            using var cancellationTokenSource = new CancellationTokenSource();
             var callback = new BiometricCallback();
 
             var prompt = new BiometricPrompt.Builder(activity)
@@ -91,8 +91,8 @@ namespace Gallelio.InspectR.Droid.Services.BiometricsService
                 .Build();
 
             // Cancelling the caller's token cancels the local source, whose token is passed to the
-            // prompt as its cancellation signal.
-            cancellationToken.Register(cancellationTokenSource.Cancel);
+            // prompt as its cancellation signal. Both are released when the prompt ends.
+            using var registration = cancellationToken.Register(cancellationTokenSource.Cancel);
 
             prompt.Authenticate(crypto, cancellationTokenSource.Token.ToCancellationSignal(), activity.MainExecutor, callback);
 

@@ -76,19 +76,20 @@ namespace Gallelio.InspectR.Droid.Services.BiometricsService
 
         private async Task<FingerprintManagerCompat.AuthenticationResult> DoFingerprintAuth(string uiTitle, string uiInstructions, FingerprintManagerCompat.CryptoObject crypto, CancellationToken cancellationToken)
         {
-            if (ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.UseBiometric) != Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.UseFingerprint) != Permission.Granted)
             {
                 throw new Xamarin.Essentials.PermissionException("This app has not been granted permission to use the fingerprint sensor");
             }
 
-            var cancellationTokenSource = new CancellationTokenSource();
+            using var cancellationTokenSource = new CancellationTokenSource();
             var callback = new FingerprintCallback();
 
             var fingerprintDialog = Dependency.Inject<FingerprintDialog>();
 
             // A caller cancel stops the sensor and hides the dialog. Hiding is switched to the UI
-            // thread because the token may be cancelled from any thread.
-            cancellationToken.Register(() =>
+            // thread because the token may be cancelled from any thread. Released when the attempt
+            // ends, so a later cancel does not reach this dialog.
+            using var registration = cancellationToken.Register(() =>
             {
                 cancellationTokenSource.Cancel();
 

@@ -34,7 +34,7 @@ namespace Gallelio.InspectR.Droid.UI.Renderers
 
         /// <summary>
         /// Narrows the base Element to MaterialButton; the cast throws if another Button type is
-        /// attached, so callers rely on the guard in OnElementChanged.
+        /// attached, so callers rely on the guards in OnElementChanged and OnElementPropertyChanged.
         /// </summary>
         public new MaterialButton Element
         {
@@ -60,6 +60,9 @@ namespace Gallelio.InspectR.Droid.UI.Renderers
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) {
             base.OnElementPropertyChanged(sender, e);
+
+            if (base.Element is not MaterialButton)
+                return;
 
             // A single change can match several groups, so each check is a separate if rather than
             // an else chain.

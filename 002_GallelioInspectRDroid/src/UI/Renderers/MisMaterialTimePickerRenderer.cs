@@ -26,6 +26,14 @@ namespace Gallelio.InspectR.Droid.UI.Renderers {
                 Application.Current.RequestedThemeChanged += OnApplicationRequestedThemeChanged;
         }
 
+        /// <inheritdoc />
+        protected override void Dispose(bool disposing) {
+            // A renderer disposed with its page gets no element swap, so it unsubscribes here.
+            if (disposing)
+                Application.Current.RequestedThemeChanged -= OnApplicationRequestedThemeChanged;
+            base.Dispose(disposing);
+        }
+
         private void OnApplicationRequestedThemeChanged(object sender, AppThemeChangedEventArgs e) {
             // Applies a contrasting colour first so the second call sees a real change and
             // reapplies the element's text colour.

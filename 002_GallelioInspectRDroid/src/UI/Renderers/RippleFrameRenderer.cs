@@ -35,8 +35,8 @@ namespace Gallelio.InspectR.Droid.UI.Renderers {
 
         /// <inheritdoc />
         protected override void Dispose(bool disposing) {
-            // The ripple drawable is reassigned and disposed in UpdateRipple, so only the shape
-            // and the two layer drawables are released here.
+            // UpdateRipple disposes the drawables it replaces; the last shape, ripple and its two
+            // layer drawables are released here.
             base.Dispose(disposing);
 
             if (disposing) {
@@ -48,6 +48,9 @@ namespace Gallelio.InspectR.Droid.UI.Renderers {
 
                 fgColorDrawable?.Dispose();
                 fgColorDrawable = null;
+
+                fgRippleDrawable?.Dispose();
+                fgRippleDrawable = null;
             }
         }
 
@@ -67,12 +70,12 @@ namespace Gallelio.InspectR.Droid.UI.Renderers {
 
         /// <inheritdoc />
         public override bool OnTouchEvent(MotionEvent e) {
-            // Action is tested by flags, so the pressed state is cleared on either Up or Cancel.
-            if (e.Action.HasFlag(MotionEventActions.Down)) {
+            // Action is compared whole: Down sets the pressed state, Up or Cancel clears it.
+            if (e.Action == MotionEventActions.Down) {
                 isPressed = true;
                 RefreshDrawableState();
             }
-            if (e.Action.HasFlag(MotionEventActions.Up) || e.Action.HasFlag(MotionEventActions.Cancel)) {
+            if (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Cancel) {
                 isPressed = false;
                 RefreshDrawableState();
             }

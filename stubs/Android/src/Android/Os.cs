@@ -11,6 +11,7 @@ namespace Android
             public const string CallPhone = "android.permission.CALL_PHONE";
             public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
             public const string UseBiometric = "android.permission.USE_BIOMETRIC";
+            public const string UseFingerprint = "android.permission.USE_FINGERPRINT";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
         }
     }

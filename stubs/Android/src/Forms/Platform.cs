@@ -206,6 +206,17 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>The view that takes the focus for the element: its native control when it has one.</summary>
         internal virtual AView FocusView => this;
 
+        /// <summary>Lets go of the element without OnElementChanged, as a renderer disposed with its page does.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null)
+            {
+                helper.SetElement(null, null);
+                Element = null;
+            }
+            base.Dispose(disposing);
+        }
+
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
         {
         }
