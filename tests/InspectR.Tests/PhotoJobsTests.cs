@@ -8,7 +8,9 @@ using Gallelio.InspectR.Models.Realm;
 using Gallelio.InspectR.Services;
 using Gallelio.InspectR.Services.Abstract;
 using Gallelio.InspectR.Services.Data;
+using Gallelio.InspectR.UI.Controls.Order;
 using Gallelio.InspectR.UI.Pages;
+using ApiServer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -20,7 +22,7 @@ namespace InspectR.Tests
     [Collection("App")]
     public class PhotoJobsTests
     {
-        private const string Unavailable = "\U000F05DF", Delete = "\U000F01B4", UploadAll = "\U000F0552";
+        private const string Unavailable = "\U000F05DF", Delete = "\U000F01B4", UploadAll = "\U000F0552", SelectAll = "\U000F0486";
 
         private readonly ApiServerFixture server;
 
@@ -46,13 +48,16 @@ namespace InspectR.Tests
         private static void Until(Func<bool> condition) => Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(15)));
 
         /// <summary>Gives a label its first photos through its menu or its "unavailable" button, once its button shows them.</summary>
-        private static void FirstPhotos(Phone phone, string tap, string answer)
+        private static void FirstPhotos(Phone phone, string tap, params string[] answers)
         {
             int Buttons() => phone.Screen().Split(Unavailable).Length;
             int before = Buttons();
             phone.Run($"tap {tap}");
-            phone.WaitFor($"[{answer}]");
-            phone.Run($"answer {answer}");
+            foreach (string answer in answers)
+            {
+                phone.WaitFor($"[{answer}]");
+                phone.Run($"answer {answer}");
+            }
             Until(() => Buttons() < before);
         }
 
@@ -102,6 +107,39 @@ namespace InspectR.Tests
         }
 
         [Fact]
+        public void SelectAllLeavesUploadedPhotosOutAndTheGridFollowsTheScreensWidth()
+        {
+            var (phone, _) = OnOrder("inspector1", "Welcome1!", "P-000-1002", 4);
+            using (phone)
+            {
+                FirstPhotos(phone, "Kitchen", "Add Unavailable Photo", "Yes");
+                AddUnavailable(phone);
+                int local = Order("A1002").Photos.Count(p => !p.HasBeenUploaded);
+                phone.Run("tap All Photos");
+                phone.WaitFor("Got It");
+                phone.Run("tap Got It");
+
+                // Turned sideways, the tiles take fewer rows.
+                var page = (PhotosPage)FormsScreen.PageOnTop;
+                int Rows() => Device.InvokeOnMainThreadAsync(() => ((Layout<View>)page.FindByName<ScrollView>("PhotosViewWrapper").Content).Children
+                    .OfType<PhotoTile>().Select(t => AbsoluteLayout.GetLayoutBounds(t).Y).Distinct().Count()).Result;
+                int upright = Rows();
+                Device.InvokeOnMainThreadAsync(() => page.Layout(new Rectangle(0, 0, page.Height, page.Width))).Wait();
+                Assert.True(Rows() < upright);
+
+                Until(() => { try { return phone.Run("longpress Kitchen") == null; } catch (InvalidOperationException) { return false; } });
+                phone.WaitFor("1 photo selected");
+                phone.Run($"tap {SelectAll}");
+                phone.WaitFor($"{local} photos selected");
+                phone.Run($"tap {Delete}");
+                phone.WaitFor($"Are you sure you want to delete {local} photos?");
+                phone.Run("answer Delete");
+                Until(() => Order("A1002").Photos.Count == 1);
+                Assert.True(Order("A1002").Photos.Single().HasBeenUploaded);
+            }
+        }
+
+        [Fact]
         public void AllPhotosReadyToUploadAreSentAfterTheDataWarningAndShowTheServersThumbnails()
         {
             var (phone, _) = OnOrder("inspector2", "Welcome2!", "P-000-2001", 1);
@@ -111,6 +149,14 @@ namespace InspectR.Tests
                 while (phone.Screen().Contains(Unavailable))
                     AddUnavailable(phone);
                 var local = Order("B2001").Photos.Where(p => !p.HasBeenUploaded).ToList();
+
+                // Uploads the server refuses (the order is not the inspector's there) are not counted as sent.
+                StoredOrder stored = server.Data.StoredOrders.Single(o => (string)o.Json["id"] == "B2001");
+                stored.User = "inspector3";
+                var refused = Device.InvokeOnMainThreadAsync(() => Dependency.For<PhotoService>().UploadOrderPhotosAsync(Order("B2001"), FormsScreen.PageOnTop)).Result;
+                stored.User = "inspector2";
+                Assert.Equal((0, local.Count), (refused.SuccessfulPhotos, refused.Exceptions.Count));
+                Assert.DoesNotContain(local, p => p.HasBeenUploaded);
                 phone.Run("tap Menu");
                 phone.Run("tap Ready to Upload");
                 phone.WaitFor("1 of 1 orders shown");
@@ -147,9 +193,15 @@ namespace InspectR.Tests
             var (phone, _) = OnOrder("inspector1", "Welcome1!", "P-000-1004", 4);
             using (phone)
             {
+                FirstPhotos(phone, "Kitchen", "Add Unavailable Photo", "Yes");
                 AddUnavailable(phone);
                 AddUnavailable(phone);
                 OrderPhoto kitchen = Order("A1004").PhotoLabels.Single(l => l.Name == "Kitchen").MainPhoto;
+                // A page given only the order shows its first photo.
+                Assert.Equal(Order("A1004").Photos.First().Id, Device.InvokeOnMainThreadAsync(() => new PhotoDetailsPage { Order = Order("A1004") }.SelectedPhoto?.Id).Result);
+                // Numbered last (as a sync may renumber it), the first photo added is the carousel's last.
+                Device.InvokeOnMainThreadAsync(() => Dependency.For<PhotosRepository>().Realm.Write(() => kitchen.Sequence = 10)).Wait();
+                int beforeKitchen = Order("A1004").Photos.OrderBy(p => p.Sequence).ToList()[^2].Id;
                 phone.Run("tap Kitchen");
                 phone.WaitFor("[View Photo]");
                 phone.Run("answer View Photo");
@@ -174,13 +226,17 @@ namespace InspectR.Tests
                 phone.Run($"tap {Delete}");
                 phone.WaitFor("Delete Photo:");
                 phone.Run("answer Cancel");
-                Assert.Equal(2, Order("A1004").Photos.Count);
-                foreach (int left in new[] { 1, 0 })
+                Assert.Equal(3, Order("A1004").Photos.Count);
+                var details = (PhotoDetailsPage)FormsScreen.PageOnTop;
+                foreach (int left in new[] { 2, 1, 0 })
                 {
                     phone.Run($"tap {Delete}");
                     phone.WaitFor("Delete Photo:");
                     phone.Run("answer Delete");
                     Until(() => Order("A1004").Photos.Count == left);
+                    // The carousel's last photo deleted, the one before it is shown.
+                    if (left == 2)
+                        Until(() => details.SelectedPhoto?.Id == beforeKitchen);
                 }
                 phone.WaitFor("== P-000-1004 ==");
             }

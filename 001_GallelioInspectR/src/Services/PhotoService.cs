@@ -654,7 +654,7 @@ namespace Gallelio.InspectR.Services
 
             // Runs only after every worker has finished, so the bag is no longer being added to.
             result.Exceptions.AddRange(exceptions);
-            result.SuccessfulPhotos = completed;
+            result.SuccessfulPhotos = completed - exceptions.Count;
             result.Completed = true;
 
             return result;

@@ -202,6 +202,8 @@ namespace Gallelio.InspectR.UI.Controls
                         await Task.WhenAll(Image.ScaleTo(MaxZoom, 100, Easing.CubicOut),
                                 Image.TranslateTo(snapBackX, snapBackY, 100, Easing.CubicOut));
                     }
+
+                    await ApplyTranslationLimits(true);
                 }
             }, false);
         }

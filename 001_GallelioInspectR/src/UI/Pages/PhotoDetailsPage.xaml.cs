@@ -63,6 +63,9 @@ namespace Gallelio.InspectR.UI.Pages
             page.photosSubscription?.Dispose();
             page.photosSubscription = null;
 
+            // The new order's photos are listed first: the selection is looked up in that list.
+            page.RefreshPhotos();
+
             if (newValue is Order order)
             {
                 page.photosSubscription = order.Photos.SubscribeForNotifications(page.OrderPhotosCollectionChanged);
@@ -71,7 +74,6 @@ namespace Gallelio.InspectR.UI.Pages
                 page.SelectedPhoto = order.Photos.First();
             }
 
-            page.RefreshPhotos();
             page.RefreshLabels();
         }
 
@@ -93,16 +95,16 @@ namespace Gallelio.InspectR.UI.Pages
             // thread before touching the page.
             if (page.labelSearchTimer != null)
             {
-                page.labelSearchTimer.Stop();
+                page.labelSearchTimer.Dispose();
             }
 
             page.labelSearchTimer = new Timer(SearchDelayMs);
 
             page.labelSearchTimer.Elapsed += (s, e) => Device.BeginInvokeOnMainThread(() =>
             {
-                // The replaced timer was stopped but not disposed. Nulling the field here marks
+                // A replaced timer was disposed when it was replaced. Nulling the field here marks
                 // the debounce as finished.
-                page.labelSearchTimer?.Stop();
+                page.labelSearchTimer?.Dispose();
                 page.labelSearchTimer = null;
 
                 page.RefreshLabels();
@@ -203,10 +205,10 @@ namespace Gallelio.InspectR.UI.Pages
         }
 
         /// <summary>
-        /// This returns -1 when no photo has a matching Id. The index is in Realm collection order,
-        /// not Sequence order.
+        /// This returns -1 when no photo has a matching Id. The index is in the carousel's order,
+        /// Sequence order.
         /// </summary>
-        private int GetPositionForPhoto(OrderPhoto photo) => Order.Photos.FindIndex(p => p.Id == photo.Id);
+        private int GetPositionForPhoto(OrderPhoto photo) => Photos.FindIndex(p => p.Id == photo.Id);
         private void OnImageTapped(object sender, object parameter)
         {
             AsyncHelper.SafeAsyncVoid(async () =>
@@ -260,10 +262,10 @@ namespace Gallelio.InspectR.UI.Pages
                 // select next photo:
                 if (Order.Photos.Any())
                 {
-                    // If the deleted photo was last in Order.Photos, the photo before it is shown.
-                    // Order.Photos is indexed in Realm order here, while the carousel uses Sequence
-                    // order.
-                    SelectedPhoto = Order.Photos[Math.Min(photoPosition, Order.Photos.Count - 1)];
+                    // If the deleted photo was last in the carousel, the photo before it is shown.
+                    // The photos left are indexed in Sequence order, as the carousel shows them.
+                    var photosLeft = Order.Photos.OrderBy(p => p.Sequence).ToList();
+                    SelectedPhoto = photosLeft[Math.Min(photoPosition, photosLeft.Count - 1)];
                     Carousel.IsVisible = true;
                 }
                 else
@@ -355,8 +357,8 @@ namespace Gallelio.InspectR.UI.Pages
         }
         private void OrderPhotosCollectionChanged(global::Realms.IRealmCollection<OrderPhoto> realmCollection, global::Realms.ChangeSet changes, Exception error)
         {
-            // Only whole-collection changes trigger a refresh here. Item insertions, deletions and
-            // modifications reported in the change set are not acted on.
+            // Insertions, deletions and moves trigger a refresh here. A change to a photo's own
+            // properties is not acted on; the carousel's bindings follow it.
             if (changes.CollectionItselfDidChange())
             {
                 RefreshPhotos();

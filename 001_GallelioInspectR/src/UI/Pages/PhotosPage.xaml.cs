@@ -258,6 +258,9 @@ namespace Gallelio.InspectR.UI.Pages
 
             // Finally set the photo spacing to the remaining space available per column that's not occupied by a photo
             photoSpacing = (int)(columnWidth - PhotoWidth);
+
+            // The tiles are placed for the new width and spacing
+            RefreshPhotos();
         }
 
 
@@ -333,9 +336,9 @@ namespace Gallelio.InspectR.UI.Pages
 
         void OnPhotosCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only additions and removals matter; a change with no new or old items, such as a
-            // reset, is ignored.
-            if (e.NewItems?.Count > 0 || e.OldItems?.Count > 0)
+            // Additions, removals and a reset (the list cleared or changed wholesale) matter; a
+            // change with no new or old items otherwise is ignored.
+            if (e.Action == NotifyCollectionChangedAction.Reset || e.NewItems?.Count > 0 || e.OldItems?.Count > 0)
                 RefreshPhotos();
         }
 
@@ -391,7 +394,9 @@ namespace Gallelio.InspectR.UI.Pages
 
             if (Photos.IsNullOrEmpty())
             {
+                selectablePhotos = Enumerable.Empty<SelectablePhoto>();
                 PhotosViewWrapper.Content = null;
+                NotifyCalculatedPropertiesChanged();
                 return;
             }
 
@@ -493,7 +498,8 @@ namespace Gallelio.InspectR.UI.Pages
         {
             // Do a batch update and only refresh this page once
             isInBatchUpdate = true;
-            foreach (var photo in selectablePhotos)
+            // Uploaded photos are not added to the selection, as a tap or a long press would not add them
+            foreach (var photo in selectablePhotos.Where(p => !p.Value.HasBeenUploaded))
                 photo.Selected = true;
             isInBatchUpdate = false;
 
@@ -516,18 +522,24 @@ namespace Gallelio.InspectR.UI.Pages
                     return;
 
                 // Blocks the refresh each deletion would trigger; one refresh runs after the
-                // write. If the write throws, the flag stays set and later refreshes are skipped.
+                // write. If the write throws, the finally block still clears the flag.
                 isInBatchUpdate = true;
-                // All deletions happen in a single Realm transaction, so they are committed
-                // together.
-                OrdersRepo.Realm.Write(() =>
+                try
                 {
-                    foreach (var photo in selectedPhotos)
+                    // All deletions happen in a single Realm transaction, so they are committed
+                    // together.
+                    OrdersRepo.Realm.Write(() =>
                     {
-                        PhotosRepo.DeletePhoto(photo);
-                    }
-                });
-                isInBatchUpdate = false;
+                        foreach (var photo in selectedPhotos)
+                        {
+                            PhotosRepo.DeletePhoto(photo);
+                        }
+                    });
+                }
+                finally
+                {
+                    isInBatchUpdate = false;
+                }
                 IsSelectingPhotos = false;
 
                 RefreshPhotos();
