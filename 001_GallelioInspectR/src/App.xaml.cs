@@ -79,8 +79,8 @@ namespace Gallelio.InspectR
 
       // A stack trace stored under "OriginatingStackTrace" in the exception's Data is logged ahead
       // of the exception itself, showing where the error was raised from.
-      if (exception.Data.TryGetValueAs("OriginatingStackTrace", out System.Diagnostics.StackTrace stackTrace_))
-        Log.Error(source ?? "App", $"A global application error was caught from:\n{stackTrace_}");
+      if (exception.Data.TryGetValueAs("OriginatingStackTrace", out System.Diagnostics.StackTrace originatingStackTrace))
+        Log.Error(source ?? "App", $"A global application error was caught from:\n{originatingStackTrace}");
       else
         Log.Error(source ?? "App", "A global application error was caught:");
 
@@ -98,10 +98,10 @@ namespace Gallelio.InspectR
           {
             await ErrorUtility.ShowErrorMessageAsync(exception);
           }
-          catch (Exception ex_)
+          catch (Exception ex)
           {
             Log.Error(source ?? "App", $"An exception occurred while attempting to display an error message:");
-            Log.Error(source ?? "App", ex_.ToString());
+            Log.Error(source ?? "App", ex.ToString());
           }
         };
 
@@ -141,9 +141,7 @@ namespace Gallelio.InspectR
       MainPage = new LoginPage().AsNavigationPage();
 
       // MainPage was just set, so this reaches the login page.
-      IApplicationEventHandler eventHandler = this.GetCurrentPage() as IApplicationEventHandler;
-
-      eventHandler?.OnAppStart();
+      (this.GetCurrentPage() as IApplicationEventHandler)?.OnAppStart();
     }
 
     protected override void OnResume()
@@ -158,9 +156,7 @@ namespace Gallelio.InspectR
 
         await sessionService.CheckSessionAsync();
 
-        IApplicationEventHandler eventHandler = this.GetCurrentPage() as IApplicationEventHandler;
-
-        eventHandler?.OnAppResume();
+        (this.GetCurrentPage() as IApplicationEventHandler)?.OnAppResume();
       });
     }
 
@@ -168,9 +164,7 @@ namespace Gallelio.InspectR
     {
       base.OnSleep();
 
-      IApplicationEventHandler eventHandler = this.GetCurrentPage() as IApplicationEventHandler;
-
-      eventHandler?.OnAppSleep();
+      (this.GetCurrentPage() as IApplicationEventHandler)?.OnAppSleep();
 
       // The page is notified before the background tasks stop.
       backgroundTasks.StopTasks();

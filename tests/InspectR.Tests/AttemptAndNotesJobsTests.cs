@@ -10,7 +10,7 @@ using static InspectR.Tests.Phones;
 
 namespace InspectR.Tests
 {
-    /// <summary>J8 phone call then attempt, J12 add contact attempt, J14 inspector notes: run on the phone as a user would.</summary>
+    /// <summary>A phone call then an attempt, adding a contact attempt, and inspector notes, run on the phone as a user would.</summary>
     [Collection("App")]
     public class AttemptAndNotesJobsTests : IDisposable
     {

@@ -18,7 +18,7 @@ using static InspectR.Tests.Phones;
 
 namespace InspectR.Tests
 {
-    /// <summary>J4 biometrics, J15 settings, J21 Android services, J22 Android renderers and effects, on the phone as a user runs them.</summary>
+    /// <summary>Biometrics, settings, the Android services, and the Android renderers and effects, on the phone as a user runs them.</summary>
     [Collection("App")]
     public class BiometricsAndPlatformTests : IDisposable
     {

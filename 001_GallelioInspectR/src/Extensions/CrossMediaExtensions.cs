@@ -1,5 +1,5 @@
 using Xamarin.Essentials;
-using MAR = Plugin.Media.Abstractions;
+using MediaAbstractions = Plugin.Media.Abstractions;
 
 namespace Gallelio.InspectR.Extensions {
     public static class CrossMediaExtensions {
@@ -7,15 +7,15 @@ namespace Gallelio.InspectR.Extensions {
         /// Missing altitude, course and speed become 0, while missing accuracy becomes
         /// double.MaxValue so it reads as the worst possible accuracy.
         /// </summary>
-        public static MAR.Location ToMediaLocation(this Location x)
-            => new MAR.Location {
-                Altitude = x.Altitude ?? 0,
-                Direction = x.Course ?? 0,
-                Latitude = x.Latitude,
-                Longitude = x.Longitude,
-                HorizontalAccuracy = x.Accuracy.HasValue ? x.Accuracy.Value : double.MaxValue,
-                Speed = x.Speed ?? 0,
-                Timestamp = x.Timestamp.UtcDateTime
+        public static MediaAbstractions.Location ToMediaLocation(this Location location)
+            => new MediaAbstractions.Location {
+                Altitude = location.Altitude ?? 0,
+                Direction = location.Course ?? 0,
+                Latitude = location.Latitude,
+                Longitude = location.Longitude,
+                HorizontalAccuracy = location.Accuracy.HasValue ? location.Accuracy.Value : double.MaxValue,
+                Speed = location.Speed ?? 0,
+                Timestamp = location.Timestamp.UtcDateTime
             };
     }
 }

@@ -24,12 +24,10 @@ namespace Gallelio.InspectR.IO
         {
             // Manifest resource names use dots, so both slash kinds become dots; for example
             // "Config/app.json" becomes "Gallelio.InspectR.Config.app.json".
-            var fullPath = subpath.Replace('\\', '.').Replace('/', '.');
-            var resourceFullName = RootNamespace + "." + fullPath;
+            var relativeResourceName = subpath.Replace('\\', '.').Replace('/', '.');
+            var resourceFullName = RootNamespace + "." + relativeResourceName;
             // Always returns an info object; callers check Exists for a missing resource.
-            var fileInfo = new ManifestStreamFileInfo(Assembly, resourceFullName);
-
-            return fileInfo;
+            return new ManifestStreamFileInfo(Assembly, resourceFullName);
         }
 
         /// <summary>

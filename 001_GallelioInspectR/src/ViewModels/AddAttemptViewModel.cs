@@ -321,9 +321,8 @@ namespace Gallelio.InspectR.ViewModels
             // PhoneNumberObtained count only while they are required.
             HasAnyData = false;
             // Check that a date was provided.
-            DateTime inspectDate = attemptDate.Add(attemptTime);
             // The attempt may not be in the future. Exactly now is still valid.
-            AttemptDateTimeValid = inspectDate <= DateTime.Now;
+            AttemptDateTimeValid = attemptDate.Add(attemptTime) <= DateTime.Now;
             // Check that a type was provided.
             AttemptTypeValid = AttemptType != null;
 
@@ -358,8 +357,8 @@ namespace Gallelio.InspectR.ViewModels
             HasAnyData |= AttemptResult != null; // If something is provided somewhere, we have some data.
             if (AppointmentDateTimeRequired) // If it is required,
             {
-                DateTime apptDate = appointmentDate.Add(appointmentTime); // Combine appointment date with its time.
-                AppointmentDateTimeValid = apptDate > DateTime.Now; // Make sure it's in the future.
+                // Combine appointment date with its time, and make sure it's in the future.
+                AppointmentDateTimeValid = appointmentDate.Add(appointmentTime) > DateTime.Now;
             }
             else AppointmentDateTimeValid = true; // We'll say it's automatically good, as it won't be validated anyway.
 

@@ -23,8 +23,7 @@ namespace Gallelio.InspectR.Realms.Migrations
             // Create thumbnail files and new paths for existing orders
             var photos = newRealm.All<OrderPhoto>().ToList();
             // Only the second item of each pair is used.
-            var photoPairs = photos.Pairs();
-            foreach (var (_, photo) in photoPairs)
+            foreach (var (_, photo) in photos.Pairs())
             {
                 // Uploaded photos reuse their server image source as the thumbnail.
                 if (photo.HasBeenUploaded)

@@ -24,7 +24,7 @@ namespace Gallelio.InspectR.Services.Biometrics
         public abstract Task UnenrollAsync();
         public abstract Task<bool> TryEnrollAsync(string uiTitle, string uiInstructions,
             CancellationToken cancellationToken = default);
-        public abstract Task<(bool success, string error)> TryAuthenticateAsync(string uiTitle, string uiInstructions,
+        public abstract Task<(bool success, string token)> TryAuthenticateAsync(string uiTitle, string uiInstructions,
             CancellationToken cancellationToken = default);
 
         /// <summary>

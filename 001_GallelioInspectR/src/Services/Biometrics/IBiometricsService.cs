@@ -27,10 +27,10 @@ namespace Gallelio.InspectR.Services.Biometrics
         Task<bool> TryEnrollAsync(string uiTitle, string uiInstructions, 
             CancellationToken cancellationToken = default);
         /// <summary>
-        /// Returns the error text beside the success flag instead of throwing, so callers can show
-        /// the reason.
+        /// Returns the biometrics token that the finger unlocked beside the success flag; the token
+        /// is null when the attempt failed.
         /// </summary>
-        Task<(bool success, string error)> TryAuthenticateAsync(string uiTitle, string uiInstructions, 
+        Task<(bool success, string token)> TryAuthenticateAsync(string uiTitle, string uiInstructions, 
             CancellationToken cancellationToken = default);
     }
 }

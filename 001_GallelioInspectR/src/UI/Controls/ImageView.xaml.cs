@@ -40,9 +40,7 @@ namespace Gallelio.InspectR.UI.Controls
         /// </summary>
         private static bool ValidateMinZoom(BindableObject bindable, object value)
         {
-            var v = (double)value;
-            var m = (double)bindable.GetValue(MaxZoomProperty);
-            return v < m;
+            return (double)value < (double)bindable.GetValue(MaxZoomProperty);
         }
 
         public static readonly BindableProperty MaxZoomProperty =
@@ -56,9 +54,7 @@ namespace Gallelio.InspectR.UI.Controls
                 null);
         private static bool ValidateMaxZoom(BindableObject bindable, object value)
         {
-            var v = (double)value;
-            var m = (double)bindable.GetValue(MinZoomProperty);
-            return v > m;
+            return (double)value > (double)bindable.GetValue(MinZoomProperty);
         }
 
         public static readonly BindableProperty DebugProperty =

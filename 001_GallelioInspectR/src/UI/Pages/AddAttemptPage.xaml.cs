@@ -194,7 +194,7 @@ namespace Gallelio.InspectR.UI.Pages
 			{
 				// The time span is added to the date, so a date at midnight plus 14:30 gives 14:30
 				// that day; spans of a day or more roll into later days.
-				return new DateTime?(Model.AppointmentDate.Add(Model.AppointmentTime));
+				return Model.AppointmentDate.Add(Model.AppointmentTime);
 			}
 
 			// For a nullable DateTime, default is null, so any picked date and time are ignored.

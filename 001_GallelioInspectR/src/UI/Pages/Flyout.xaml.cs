@@ -77,7 +77,7 @@ namespace Gallelio.InspectR.UI.Pages
         /// property.
         /// </summary>
         public static readonly BindableProperty PrimaryItemsProperty =
-            BindableProperty.Create(nameof(PrimaryItems), typeof(ICollection<DrawerItem>), typeof(Flyout), propertyChanged: (bo, o, n) => (bo as Flyout).RefreshItems(),
+            BindableProperty.Create(nameof(PrimaryItems), typeof(ICollection<DrawerItem>), typeof(Flyout), propertyChanged: (bindable, oldValue, newValue) => (bindable as Flyout).RefreshItems(),
             defaultValueCreator: bindable => new ObservableCollection<DrawerItem>());
 
         public ICollection<DrawerItem> PrimaryItems
@@ -87,7 +87,7 @@ namespace Gallelio.InspectR.UI.Pages
         }
 
         public static readonly BindableProperty SecondaryItemsProperty =
-            BindableProperty.Create(nameof(SecondaryItems), typeof(ICollection<DrawerItem>), typeof(Flyout), propertyChanged: (bo, o, n) => (bo as Flyout).RefreshItems(),
+            BindableProperty.Create(nameof(SecondaryItems), typeof(ICollection<DrawerItem>), typeof(Flyout), propertyChanged: (bindable, oldValue, newValue) => (bindable as Flyout).RefreshItems(),
             defaultValueCreator: bindable => new ObservableCollection<DrawerItem>());
 
         public ICollection<DrawerItem> SecondaryItems
@@ -97,7 +97,7 @@ namespace Gallelio.InspectR.UI.Pages
         }
 
         public static readonly BindableProperty DailyQueueItemsProperty =
-            BindableProperty.Create(nameof(DailyQueueItems), typeof(ICollection<DrawerItem>), typeof(Flyout), defaultValueCreator: CreateDailyQueueItemsDefaultValue, propertyChanged: (bo, o, n) => (bo as Flyout).RefreshItems());
+            BindableProperty.Create(nameof(DailyQueueItems), typeof(ICollection<DrawerItem>), typeof(Flyout), defaultValueCreator: CreateDailyQueueItemsDefaultValue, propertyChanged: (bindable, oldValue, newValue) => (bindable as Flyout).RefreshItems());
 
         public ICollection<DrawerItem> DailyQueueItems
         {
@@ -422,7 +422,7 @@ namespace Gallelio.InspectR.UI.Pages
             selectedFrameTrigger.Setters.Add(new Setter
             {
                 Property = VisualElement.BackgroundColorProperty,
-                Value = ((IMarkupExtension<BindingBase>)accentColor).ProvideValue(null)
+                Value = accentColor.ProvideValue(null)
             });
             frame.Triggers.Add(selectedFrameTrigger);
 
@@ -526,7 +526,7 @@ namespace Gallelio.InspectR.UI.Pages
         {
             var themeColor = new ThemeColorExtension { Key = key };
             // ProvideValue gets null, so the extension must not need a service provider.
-            return ((IMarkupExtension<BindingBase>)themeColor).ProvideValue(null);
+            return themeColor.ProvideValue(null);
         }
 
         private static BindingBase CreateFadedColorBinding(string resourceKey, double alpha)
@@ -538,7 +538,7 @@ namespace Gallelio.InspectR.UI.Pages
             // indexer does not.
             Application.Current.Resources.TryGetValue(resourceKey, out var themeColor);
             color.SetBinding(ColorExtension.BaseColorProperty, new Binding("Value", source: themeColor));
-            return ((IMarkupExtension<BindingBase>)color).ProvideValue(null);
+            return color.ProvideValue(null);
         }
 
         #region Cleanup

@@ -34,8 +34,7 @@ namespace Gallelio.InspectR.UI.Pages
                 // Disable the page while the push runs so repeated taps cannot open several log
                 // pages.
                 IsEnabled = false;
-                var page = new BrowseLogsPage();
-                await Navigation.PushAsync(page);
+                await Navigation.PushAsync(new BrowseLogsPage());
                 // Re-enabled only after the push has completed.
                 IsEnabled = true;
             }, false);

@@ -429,10 +429,10 @@ namespace Gallelio.InspectR.UI.Pages
                                 // the alert, because ErrorUtility has already shown one.
                                 failedReason = "If you change your mind, you can enable biometrics sign-in later in the app settings.";
                             }
-                            catch (Exception e2)
+                            catch (Exception ex)
                             {
                                 errored = true;
-                                await ErrorUtility.ShowErrorMessageAsync(e2);
+                                await ErrorUtility.ShowErrorMessageAsync(ex);
                             }
 
                             if (enrolled)
@@ -542,9 +542,7 @@ namespace Gallelio.InspectR.UI.Pages
         {
             // Only null or empty counts as missing here; whitespace-only input still enables the
             // login button.
-            bool valid = !Model.Username.IsNullOrEmpty() && !Model.Password.IsNullOrEmpty();
-
-            Model.CanLogIn = valid;
+            Model.CanLogIn = !Model.Username.IsNullOrEmpty() && !Model.Password.IsNullOrEmpty();
         }
 
         private async Task PerformBiometricAuthIfAvailableAsync()

@@ -313,7 +313,7 @@ namespace Gallelio.InspectR.UI.Pages
 
 		#region UI methods
 
-		private void OnRefresh(object sender, object o)
+		private void OnRefresh(object sender, object e)
 		{
 			SafeAsyncVoid(async () =>
 			{
@@ -550,7 +550,7 @@ namespace Gallelio.InspectR.UI.Pages
 				// Label indexes are shifted by one because cell (0,0) holds the add-new button;
 				// e.g. label 0 lands at column 1 row 0, label 1 at column 0 row 1, label 2 at
 				// column 1 row 1.
-				var grid = (i + 1) / 2;
+				var row = (i + 1) / 2;
 				var column = (i + 1) % 2;
 
 				var photoButton = new PhotoButton
@@ -562,7 +562,7 @@ namespace Gallelio.InspectR.UI.Pages
 				photoButton.AddAdditionalPhotoClicked += OnPhotoButtonAddAdditionalPhotoClicked;
 				photoButton.AddUnavailablePhotoClicked += OnPhotoButtonAddUnavailablePhotoClicked;
 
-				PhotoButtonsGrid.Children.Add(photoButton, column, grid);
+				PhotoButtonsGrid.Children.Add(photoButton, column, row);
 				
 				photoButton.OnAppearing();
 			}
@@ -761,8 +761,7 @@ namespace Gallelio.InspectR.UI.Pages
 		{
 			AsyncHelper.SafeAsyncVoid(async () =>
 			{
-				var notesPage = new InspectorNotesPage(Model.Order);
-				await Navigation.PushModalAsync(notesPage.AsNavigationPage());
+				await Navigation.PushModalAsync(new InspectorNotesPage(Model.Order).AsNavigationPage());
 			});
 		}
 
@@ -806,17 +805,17 @@ namespace Gallelio.InspectR.UI.Pages
 				// Each required label counts only the photos it still lacks; Math.Max keeps a
 				// label holding extra photos from offsetting another. Example: labels needing 3
 				// and 1 with 1 and 4 photos give 2 + 0 = 2, not -1.
-				var missingReqLabelCountTotal = Model.Order.PhotoLabels
+				var missingRequiredPhotoCount = Model.Order.PhotoLabels
 														   .Where(i => i.Required)
 														   .Sum(i => Math.Max(0, i.RequiredCount - i.Photos.Count()));
 
-				if (missingReqLabelCountTotal == 1)
+				if (missingRequiredPhotoCount == 1)
 				{
 					msg += $"\n\nNote: there is still 1 required photo that has not been taken";
 				}
-				else if (missingReqLabelCountTotal > 1)
+				else if (missingRequiredPhotoCount > 1)
 				{
-					msg += $"\n\nNote: there are still {missingReqLabelCountTotal} required photos that have not been taken";
+					msg += $"\n\nNote: there are still {missingRequiredPhotoCount} required photos that have not been taken";
 				}
 
 				var doUpload = await DisplayAlert("Upload Photos", msg, "Upload", "Cancel");
@@ -826,9 +825,7 @@ namespace Gallelio.InspectR.UI.Pages
 
 				// A false result from the service ends the upload here, so the flow continues only
 				// on a true answer.
-				var noLowerResPhotos = !await PhotoService.ConfirmUploadIfNeededAsync(this);
-
-				if (noLowerResPhotos)
+				if (!await PhotoService.ConfirmUploadIfNeededAsync(this))
 					return;
 
 				var result = await PhotoService.UploadOrderPhotosAsync(Model.Order, this);

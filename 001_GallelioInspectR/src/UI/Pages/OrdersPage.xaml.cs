@@ -269,11 +269,11 @@ namespace Gallelio.InspectR.UI.Pages
                     o.Deleting -= OrderWillDelete;
                 }
 
-                var r = await OrdersRepo.AllOrders();
+                var storedOrders = await OrdersRepo.AllOrders();
 
                 // The results are materialized once, so Any, filtering and counting do not
                 // re-query the repository.
-                var orders = r.ToList().AsEnumerable();
+                var orders = storedOrders.ToList().AsEnumerable();
 
                 // An empty store triggers one sync and a reload from the store. An ApiCallException is
                 // shown and leaves the list empty. Other exceptions propagate, and the finally
@@ -282,13 +282,13 @@ namespace Gallelio.InspectR.UI.Pages
                 {
                     try
                     {
-                        r = await this.WithActivityMessageAsync("Loading orders...", async () =>
+                        storedOrders = await this.WithActivityMessageAsync("Loading orders...", async () =>
                         {
                             await OrdersRepo.SynchronizeAsync();
                             return await OrdersRepo.AllOrders(fetchIfNeeded: true);
                         });
 
-                        orders = r;
+                        orders = storedOrders;
                     }
                     catch (ApiCallException ex)
                     {
@@ -498,7 +498,7 @@ namespace Gallelio.InspectR.UI.Pages
             // TryGetValue also searches the theme dictionaries merged from their files, which the indexer
             // does not.
             object Resource(string key) => Resources.TryGetValue(key, out var value) || Application.Current.Resources.TryGetValue(key, out value) ? value : throw new KeyNotFoundException(key);
-            BindingBase ThemeColor(string key) => ((IMarkupExtension<BindingBase>)new ThemeColorExtension { Key = key }).ProvideValue(null);
+            BindingBase ThemeColor(string key) => new ThemeColorExtension { Key = key }.ProvideValue(null);
 
             Visual = VisualMarker.Material;
             Padding = new Thickness(0);
@@ -661,7 +661,7 @@ namespace Gallelio.InspectR.UI.Pages
                 CascadeInputTransparent = false,
                 Children = { uploadAllButton }
             };
-            AbsoluteLayout.SetLayoutBounds(uploadBar, new Rectangle(0.5, 1, 1, -1));
+            AbsoluteLayout.SetLayoutBounds(uploadBar, new Rectangle(0.5, 1, 1, AbsoluteLayout.AutoSize));
             AbsoluteLayout.SetLayoutFlags(uploadBar, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
             uploadBar.SetBinding(VisualElement.IsVisibleProperty, new MultiBinding
             {

@@ -584,8 +584,7 @@ namespace Gallelio.InspectR.UI.Pages
         /// </summary>
         private static BindingBase ThemeColor(string key)
         {
-            IMarkupExtension<BindingBase> extension = new ThemeColorExtension { Key = key };
-            return extension.ProvideValue(null);
+            return new ThemeColorExtension { Key = key }.ProvideValue(null);
         }
 
         /// <summary>
@@ -658,7 +657,7 @@ namespace Gallelio.InspectR.UI.Pages
             // drawn at 0.5 opacity.
             secondaryColor.SetValue(ColorExtension.AlphaProperty, 0.5);
             secondaryColor.SetBinding(ColorExtension.BaseColorProperty, new Binding("Value", source: GetResource("ThemeTextSecondary")));
-            var groupColor = ((IMarkupExtension<BindingBase>)secondaryColor).ProvideValue(null);
+            var groupColor = secondaryColor.ProvideValue(null);
             groupLabel.SetBinding(Label.TextColorProperty, groupColor);
             groupLabel.FontSize = 12;
             var groupSelectedTrigger = new DataTrigger(typeof(Label))
@@ -721,10 +720,10 @@ namespace Gallelio.InspectR.UI.Pages
                 CornerRadius = 16f,
                 HasShadow = false
             };
-            // Width and height of -1 let the badge size itself to its content, and with no
+            // Auto width and height let the badge size itself to its content, and with no
             // flags the 12 offsets are absolute device-independent units from the top-left
             // corner.
-            AbsoluteLayout.SetLayoutBounds(uploadedFrame, new Rectangle(12.0, 12.0, -1.0, -1.0));
+            AbsoluteLayout.SetLayoutBounds(uploadedFrame, new Rectangle(12.0, 12.0, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
             AbsoluteLayout.SetLayoutFlags(uploadedFrame, AbsoluteLayoutFlags.None);
             uploadedFrame.SetBinding(VisualElement.BackgroundColorProperty, ThemeColor("ThemeBackgroundPrimary"));
             // The badge stays hidden until the photo has been uploaded.
@@ -743,7 +742,7 @@ namespace Gallelio.InspectR.UI.Pages
             var loadingIndicator = new ActivityIndicator();
             // Only the position is proportional, so 0.5, 0.5 centres the spinner while it
             // keeps its natural size.
-            AbsoluteLayout.SetLayoutBounds(loadingIndicator, new Rectangle(0.5, 0.5, -1.0, -1.0));
+            AbsoluteLayout.SetLayoutBounds(loadingIndicator, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
             AbsoluteLayout.SetLayoutFlags(loadingIndicator, AbsoluteLayoutFlags.PositionProportional);
             loadingIndicator.Color = (Color)GetResource("ThemeAccent");
             // The spinner follows the image view's own loading state, not the photo data, so

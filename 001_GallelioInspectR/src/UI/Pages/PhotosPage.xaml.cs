@@ -416,9 +416,9 @@ namespace Gallelio.InspectR.UI.Pages
             foreach (var (index, selectable) in selectablePhotos.Pairs())
             {
                 var row = index / columns;
-                // Despite the name this is the x coordinate in pixels, not a column index.
-                // Example: index 5 in 2 columns gives column 1, so x = 1 * (120 + spacing).
-                var col = (index % columns) * (PhotoWidth + photoSpacing);
+                // The x coordinate in pixels. Example: index 5 in 2 columns gives column 1, so
+                // x = 1 * (120 + spacing).
+                var x = (index % columns) * (PhotoWidth + photoSpacing);
                 var y = row * (height + photoSpacing);
 
                 var tile = new PhotoTile
@@ -431,7 +431,7 @@ namespace Gallelio.InspectR.UI.Pages
                     WidthRequest = PhotoWidth,
                     HeightRequest = height,
                 };
-                layout.Children.Add(tile, new Point(col, y));
+                layout.Children.Add(tile, new Point(x, y));
 
                 // Restoring the selection here raises PropertyChanged before the handler below is
                 // attached, so it does not trigger per-tile notifications; one notify at the end

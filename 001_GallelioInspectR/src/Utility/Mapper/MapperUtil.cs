@@ -52,10 +52,10 @@ namespace Gallelio.InspectR.Utility.Mapper
                 })
                 .Map<LookupModel, Supplement>()
                 .Map<PhotoLabelApiModel, PhotoLabel>()
-                .Using((mapper, apiImage, label) =>
+                .Using((mapper, apiLabel, label) =>
                 {
                     // The server's count becomes the number of photos required for this label.
-                    label.RequiredCount = apiImage.Count;
+                    label.RequiredCount = apiLabel.Count;
                 })
                 .Convert<DateTime, DateTimeOffset>()
                 .With((m, dt) => new DateTimeOffset(dt, TimeSpan.Zero))

@@ -167,17 +167,17 @@ namespace Gallelio.InspectR.Utility.UI.Dialogs
                 easing: Easing.CubicOut,
                 length: 350);
 
-            var showSelfAnimation1 = this.FadeTo(1, 250);
+            var showSelfFadeAnimation = this.FadeTo(1, 250);
 
             // Slides up from one page height below its final position.
-            var showSelfAnimation2 = this.AnimateAsync("slideUp",
+            var showSelfSlideAnimation = this.AnimateAsync("slideUp",
                 AnimateTranslateY(currentPage.Height, 0),
                 length: 350,
                 easing: Easing.SpringOut);
 
             var showDialogTask = DialogPresenter.ShowDialogAsync(dialogPage, this.currentPage);
 
-            await Task.WhenAll(showBackdropAnimation, showSelfAnimation1, showSelfAnimation2, showDialogTask);
+            await Task.WhenAll(showBackdropAnimation, showSelfFadeAnimation, showSelfSlideAnimation, showDialogTask);
 
             InputTransparent = false;
 
@@ -200,14 +200,14 @@ namespace Gallelio.InspectR.Utility.UI.Dialogs
                     easing: Easing.CubicIn,
                     length: 350);
 
-                var hideSelfAnimation1 = this.FadeTo(0, 250);
+                var hideSelfFadeAnimation = this.FadeTo(0, 250);
 
-                var hideSelfAnimation2 = this.AnimateAsync("slideDown",
+                var hideSelfSlideAnimation = this.AnimateAsync("slideDown",
                     AnimateTranslateY(0, currentPage.Height),
                     length: 350,
                     easing: Easing.SpringIn);
 
-                await Task.WhenAll(hideBackdropAnimation, hideSelfAnimation1, hideSelfAnimation2);
+                await Task.WhenAll(hideBackdropAnimation, hideSelfFadeAnimation, hideSelfSlideAnimation);
 
                 await DialogPresenter.HideDialogAsync(dialogPage, currentPage);
 
