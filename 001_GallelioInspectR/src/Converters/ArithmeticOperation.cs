@@ -1,0 +1,11 @@
+namespace Gallelio.InspectR.Converters
+{
+    public enum ArithmeticOperation
+    {
+        Add,
+        Subtract,
+        Multiply,
+        Divide,
+        Modulo
+    }
+}

@@ -1,0 +1,7 @@
+namespace Gallelio.InspectR.Converters.Case
+{
+    public interface IChooseElement
+    {
+        object Then { get; }
+    }
+}

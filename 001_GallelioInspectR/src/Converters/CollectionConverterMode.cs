@@ -1,0 +1,8 @@
+namespace Gallelio.InspectR.Converters
+{
+    public enum CollectionConverterMode
+    {
+        Empty,
+        NotEmpty
+    }
+}

@@ -1,0 +1,15 @@
+namespace Gallelio.InspectR.Converters
+{
+    public enum ComparisonMode
+    {
+        EqualTo,
+        GreaterThan,
+        GreaterThanOrEqualTo,
+        LessThan,
+        LessThanOrEqualTo,
+        OneOf,
+        NotOneOf,
+        IsNull,
+        IsNotNull
+    }
+}

@@ -1,0 +1,8 @@
+namespace Gallelio.InspectR.Converters.Multi
+{
+    public enum BooleanOperation
+    {
+        And,
+        Or
+    }
+}

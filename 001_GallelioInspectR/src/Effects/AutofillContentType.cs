@@ -1,0 +1,9 @@
+namespace Gallelio.InspectR.Effects
+{
+    public enum AutofillContentType
+    {
+        None,
+        Username,
+        Password
+    }
+}

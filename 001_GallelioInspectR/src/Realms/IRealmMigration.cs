@@ -1,0 +1,7 @@
+namespace Gallelio.InspectR.Realms
+{
+    public interface IRealmMigration
+    {
+        void Migrate(global::Realms.Realm oldRealm, global::Realms.Realm newRealm);
+    }
+}

@@ -1,0 +1,4 @@
+namespace Gallelio.InspectR.Services
+{
+    public delegate void AppErrorEventHandler(string source, AppErrorEventArgs args);
+}

@@ -1,0 +1,10 @@
+namespace Gallelio.InspectR.Services
+{
+    public enum PermissionResult
+    {
+        Granted,
+        Denied,
+        Unknown,
+        Disabled
+    }
+}
