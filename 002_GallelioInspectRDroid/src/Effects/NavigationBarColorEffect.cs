@@ -51,7 +51,7 @@ namespace Gallelio.InspectR.Droid.Effects
 
                 // Light navigation-bar icons exist only from API 26, so the original icon style is
                 // saved only there.
-                if ((int)Build.VERSION.SdkInt >= 26 && window is not null)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O && window is not null)
                 {
                     var navBarInsetsController = ViewCompat.GetWindowInsetsController(window.DecorView);
                     wasLightNavBar = navBarInsetsController.AppearanceLightNavigationBars;
@@ -78,7 +78,7 @@ namespace Gallelio.InspectR.Droid.Effects
 
                 // Icon style is restored before the colour, matching the order the values were
                 // saved.
-                if ((int)Build.VERSION.SdkInt >= 26 && window is not null)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O && window is not null)
                 {
                     var navBarInsetsController = ViewCompat.GetWindowInsetsController(window.DecorView);
                     navBarInsetsController.AppearanceLightNavigationBars = wasLightNavBar;

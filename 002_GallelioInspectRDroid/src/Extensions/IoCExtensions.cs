@@ -2,7 +2,6 @@ using Autofac;
 using Gallelio.InspectR.Extensions.IoC;
 using System;
 using Android.App;
-using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
@@ -19,13 +18,13 @@ namespace Gallelio.InspectR.Droid.Extensions
             // Resolves the current Activity on every resolve, so an Activity must be registered
             // before the service is requested. Yields null if the service name is unknown or the
             // cast fails.
-            TService RegisterAndroidServiceInterface(IComponentContext context) =>
-                ((Context)context.Resolve<Activity>())
+            TService ResolveAndroidService(IComponentContext context) =>
+                context.Resolve<Activity>()
                 .GetSystemService(serviceName) as TService;
 
             // Registered with Autofac's default lifetime, so each resolve looks the service up
             // again.
-            builder.Register(RegisterAndroidServiceInterface);
+            builder.Register(ResolveAndroidService);
         }
 
     }

@@ -35,7 +35,7 @@ namespace Gallelio.InspectR.Droid.Services {
         public async Task SavePhotoToGalleryAsync(Stream photoStream, string photoFilename) {
             // Scoped storage (API 29 and later) needs RelativePath and the pending flag; older
             // versions use the plain external volume.
-            var isAndroidQ = (int) Build.VERSION.SdkInt >= 29;
+            var isAndroidQ = Build.VERSION.SdkInt >= BuildVersionCodes.Q;
 
             // values to send to MediaStore
             var contentValues = new ContentValues();

@@ -38,14 +38,14 @@ namespace Gallelio.InspectR.Droid.Services {
         }
 
         public void OnGlobalLayout() {
-            using Rect r = new Rect();
+            using Rect visibleFrame = new Rect();
             using View contentView = activity.Window.DecorView;
 
-            contentView.GetWindowVisibleDisplayFrame(r);
+            contentView.GetWindowVisibleDisplayFrame(visibleFrame);
             var height       = contentView.RootView.Height;
             // Height of the visible window area, without the part covered by the keyboard.
-            var  heightDiff  = r.Bottom - r.Top;
-            var  keyboardSize = height - heightDiff;
+            var  visibleHeight  = visibleFrame.Bottom - visibleFrame.Top;
+            var  keyboardSize = height - visibleHeight;
             var  wasKeyboardShown = IsKeyboardOpen;
             // Covered height above 15% of the root height counts as keyboard, e.g. 400 of 2000 px
             // is 20%, so it is open.

@@ -121,9 +121,7 @@ namespace Gallelio.InspectR.Droid.Utility
                 .SetEncryptionPaddings(KeyProperties.EncryptionPaddingPkcs7)
                 .SetUserAuthenticationRequired(true);
 
-            var keygenParams = keygenParamsBuilder.Build();
-
-            keyGenerator.Init(keygenParams);
+            keyGenerator.Init(keygenParamsBuilder.Build());
             keyGenerator.GenerateKey();
         }
     }

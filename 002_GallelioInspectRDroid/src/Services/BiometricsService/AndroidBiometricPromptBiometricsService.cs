@@ -58,8 +58,7 @@ namespace Gallelio.InspectR.Droid.Services.BiometricsService
 
         public override async Task<(bool, string)> TryAuthenticateAsync(string uiTitle, string uiInstructions, CancellationToken cancellationToken = default)
         {
-            var available = await AreBiometricsEnrolledAsync();
-            if (!available) return (false, null);
+            if (!await AreBiometricsEnrolledAsync()) return (false, null);
 
             // The check above ensures a stored, unexpired token. The decrypt cipher is initialised
             // with the IV saved beside it at enrollment.

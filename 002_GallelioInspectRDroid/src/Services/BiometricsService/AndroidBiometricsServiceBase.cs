@@ -35,16 +35,14 @@ namespace Gallelio.InspectR.Droid.Services.BiometricsService
 
         public override async Task<BiometricsType> GetBiometricsTypeAsync()
         {
-            var available = await AreBiometricsAvailableAsync();
-            if (!available) return BiometricsType.Unavailable;
+            if (!await AreBiometricsAvailableAsync()) return BiometricsType.Unavailable;
 
             return BiometricsType.Fingerprint;
         }
 
         public override async Task<bool> AreBiometricsEnrolledAsync()
         {
-            var available = await AreBiometricsAvailableAsync();
-            if (!available) return false;
+            if (!await AreBiometricsAvailableAsync()) return false;
 
             // Enrollment needs a stored token that has not expired. An expired token counts as not
             // enrolled, so sign-in is refused before any prompt is shown.

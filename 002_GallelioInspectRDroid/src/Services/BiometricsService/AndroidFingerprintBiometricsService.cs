@@ -62,8 +62,7 @@ namespace Gallelio.InspectR.Droid.Services.BiometricsService
 
         public override async Task<(bool, string)> TryAuthenticateAsync(string uiTitle, string uiInstructions, CancellationToken cancellationToken = default)
         {
-            var available = await AreBiometricsEnrolledAsync();
-            if (!available) return (false, null);
+            if (!await AreBiometricsEnrolledAsync()) return (false, null);
 
             var cryptoObject = cryptoHelper.CreateCryptoObjectDecrypt(AuthStorage.BiometricsTokenIv);
 

@@ -32,7 +32,8 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         O = 26,
-        P = 28
+        P = 28,
+        Q = 29
     }
 
     public static class Build
