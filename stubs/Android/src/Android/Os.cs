@@ -141,7 +141,7 @@ namespace Android.Util
 
 namespace Android.Text
 {
-    /// <summary>Input types of text fields (002 imports the namespace).</summary>
+    /// <summary>Input types of text fields (the Android head imports the namespace).</summary>
     [Flags]
     public enum InputTypes
     {

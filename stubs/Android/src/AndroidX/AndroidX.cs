@@ -1,4 +1,4 @@
-// Stands in for the AndroidX and Material view helpers 002 and the renderer base classes use: ColorUtils, ViewCompat,
+// Stands in for the AndroidX and Material view helpers the Android head and the renderer base classes use: ColorUtils, ViewCompat,
 // WindowInsetsControllerCompat, TooltipCompat, the AppCompat Toolbar and Button, CardView, ResourcesCompat,
 // Material's TextInputLayout and MaterialButton.
 using System;
@@ -49,7 +49,7 @@ namespace AndroidX.Core.View
 
 namespace AndroidX.Core.Content.Resources
 {
-    /// <summary>Resource helpers (002 imports the namespace; no resource is looked up).</summary>
+    /// <summary>Resource helpers (the Android head imports the namespace; no resource is looked up).</summary>
     public static class ResourcesCompat
     {
     }

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Forms.Material.Android (package Xamarin.Forms.Visual.Material): the Material renderers 002
+// Stands in for Xamarin.Forms.Material.Android (package Xamarin.Forms.Visual.Material): the Material renderers the Android head
 // derives from, exported for Visual="Material" as the package does. Applying the theme sets the text, hint and
 // box-stroke colours of the text input layout (the stroke from the Material primary colour).
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 // Stands in for Xamarin.Forms.Platform.Android (the Android half of Xamarin.Forms, only built for MonoAndroid): the
-// renderer and effect base classes that 002 derives from, the renderer registry the host uses (Platform), the colour
+// renderer and effect base classes that the Android head derives from, the renderer registry the host uses (Platform), the colour
 // and size conversions, and ExportRendererAttribute. A renderer is an Android view; SetElement raises
 // OnElementChanged (the native control is made there), then makes the renderer the element's effect control
 // provider, so that Xamarin.Forms attaches the element's effects to it.

@@ -78,7 +78,7 @@ namespace Java.IO
 
 namespace Java.Util
 {
-    /// <summary>Marker interface of java.util (002 imports the namespace).</summary>
+    /// <summary>Marker interface of java.util (the Android head imports the namespace).</summary>
     public interface IEventListener
     {
     }
